@@ -1,0 +1,14 @@
+namespace QuareTro.Builder.Core;
+
+/// <summary>
+/// The tabs shown in the builder stage.
+/// </summary>
+public enum BuilderTabKind
+{
+    GarageExample,
+    Walls,
+    Floor,
+    Deck,
+    Roof,
+    Shed
+}
