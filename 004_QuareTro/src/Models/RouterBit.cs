@@ -5,6 +5,9 @@ namespace QuareTro.Models
     [Serializable]
     public sealed class RouterBit
     {
+        /// <summary>Extra CNC nest clearance added to the bit diameter by default, in inches.</summary>
+        public const double DefaultClearanceInches = 0.0;
+
         /// <summary>Stable id.</summary>
         public string Id { get; set; } = Guid.NewGuid().ToString("N");
 

@@ -5,6 +5,9 @@ namespace QuareTro.Models
 {
     public class Sheet
     {
+        /// <summary>Saw kerf in inches used when nothing else is set.</summary>
+        public const double DefaultKerf = 0.125;
+
         public List<Part> PlacedParts { get; set; } = new List<Part>();
         
         public List<Rect> Shelves { get; set; } = new List<Rect>();

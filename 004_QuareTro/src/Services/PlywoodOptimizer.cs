@@ -2119,9 +2119,9 @@ namespace QuareTro.Services
 
         private static PackingResult OptimizeWithConfig(List<Part> parts, double sw, double sh, double kerf, SheetEdgeTrims trim, CutStrategyConfig config, List<Sheet> inHouseSheets = null)
         {
-            // Auto runs the three config-aware strategies and picks among them, with the
+            // SmartAuto runs the three config-aware strategies and picks among them, with the
             // manual-saw override off.
-            if (config.Strategy == CuttingStrategy.Auto)
+            if (config.Strategy == CuttingStrategy.SmartAuto)
                 return OptimizeMultiStrategyInternal(parts, sw, sh, kerf, trim, manualSaw: false, allowRotation: config.AllowPartRotation, config, inHouseSheets);
 
             // Clones are sorted by the config's priority before any fixed strategy runs, so the
