@@ -296,6 +296,9 @@ namespace QuareTro.Wpf.ViewModels
         }
 
         [ObservableProperty]
+        public partial string SolidWoodSettingsSaveHint { get; set; } = string.Empty;
+
+        [ObservableProperty]
         public partial DimensionDisplayMode DimensionDisplayMode { get; set; } = DimensionDisplayMode.Imperial;
 
         partial void OnDimensionDisplayModeChanged(DimensionDisplayMode value)

@@ -99,18 +99,6 @@ public partial class MainViewModel : ObservableObject
 
     public string LayoutZoomLabel => $"{LayoutZoomPercent:0}%";
 
-    /// <summary>
-    /// Zoom moves in 10-point steps and is clamped to 50–250%. At 250% the preview maximum height
-    /// is 340 × 2.5 = 850.
-    /// </summary>
-    [RelayCommand]
-    private void ZoomLayoutOut() =>
-        LayoutZoomPercent = Math.Max(50, LayoutZoomPercent - 10);
-
-    [RelayCommand]
-    private void ZoomLayoutIn() =>
-        LayoutZoomPercent = Math.Min(250, LayoutZoomPercent + 10);
-
     [RelayCommand]
     private void ResetLayoutZoom() =>
         LayoutZoomPercent = 100;
@@ -121,7 +109,6 @@ public partial class MainViewModel : ObservableObject
     public bool ShowSheetWorkflowYieldComparison =>
         !string.IsNullOrWhiteSpace(LayoutTabYieldComparisonLabel);
 
-    public bool IsSheetLayoutMode => !IsSolidLayoutMode;
     /// <summary>True when the last sheet pack used at least one sheet (Sheet Numbers label print).</summary>
     public bool CanPrintSheetNumbers =>
         (_lastOptimizationResult?.Sheets?.Count ?? 0) > 0;

@@ -696,12 +696,6 @@ namespace QuareTro.Wpf.ViewModels
         }
 
         [RelayCommand]
-        private void ExitApplication()
-        {
-            Application.Current?.Shutdown();
-        }
-
-        [RelayCommand]
         private void OpenImportGuide()
         {
             InfoDialog.Show(

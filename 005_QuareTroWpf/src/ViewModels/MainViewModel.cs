@@ -44,27 +44,6 @@ public partial class MainViewModel : ObservableObject
     private string? _currentPartsListPath;
     private const string DefaultSlidingSawNotes = "Track saws or sliding table saws have no practical width limit. Perfect for breaking down full sheets in tight spaces. Track saws are portable and don't require extension tables.";
 
-    [ObservableProperty]
-    private bool isSheetOptimizationBusy;
-
-    [ObservableProperty]
-    private bool isSolidWoodOptimizationBusy;
-
-    [ObservableProperty]
-    private double routerBitClearanceInches;
-
-    [ObservableProperty]
-    private int sheetGrainEdgeIndex;
-
-    [ObservableProperty]
-    private double solidCrosscutGap;
-
-    [ObservableProperty]
-    private double solidEdgeTrim;
-
-    [ObservableProperty]
-    private bool inputLengthThenWidthForSheetParts;
-
     private const string DefaultPartGroupColumnHeader = "Part #";
     private bool _isLoadingUiPreferences;
     private MixedSpeciesSolidRunMode _mixedSpeciesSolidRunMode;
@@ -89,15 +68,6 @@ public partial class MainViewModel : ObservableObject
     private List<string>? _partsGridColumnKeys;
     private Dictionary<string, double>? _partsGridColumnWidths;
 
-    [ObservableProperty]
-    private double coverageUnitCost;
-
-    [ObservableProperty]
-    private int coverageDirectionIndex;
-
-    [ObservableProperty]
-    private int coverageRoomShapeIndex;
-
     /// <summary>
     /// Floor preview bounds: pieces drawn, grid cells visited, and the smallest piece size in
     /// inches worth drawing.
@@ -105,17 +75,7 @@ public partial class MainViewModel : ObservableObject
     private const int CoverageFloorPreviewMaxPieces = 400;
     private const int CoverageFloorPreviewMaxCellVisits = 2500;
     private const double CoverageFloorPreviewMinPieceInches = 1;
-    [ObservableProperty]
-    private int activeTabIndex;
 
-    [ObservableProperty]
-    private int importStatusLevel;
-
-    [ObservableProperty]
-    private int quickStartStepIndex;
-
-    [ObservableProperty]
-    private int quickStartPath;
     /// <summary>
     /// The values of the quickStartPath field. 0 is the picker, before a path is chosen.
     /// </summary>
@@ -127,22 +87,7 @@ public partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private bool showFirstSuccessCheckpoint;
 
-    [ObservableProperty]
-    private bool showGuidedDemo;
-
-    [ObservableProperty]
-    private int guidedDemoStepIndex;
-
-    [ObservableProperty]
-    private bool showLayoutTabSheetOutcomeBanner;
-
     public const string SheetCutWorkflowCompareTip = "Tip: Run Optimize in Rip-first, Strict, and CNC nest (when applicable) — sheet count and yield often differ; pick the layout that matches how you will cut.";
-
-    [ObservableProperty]
-    private bool isSolidLayoutMode;
-
-    [ObservableProperty]
-    private ImageSource? coverageFloorPreviewImage;
 
     public bool IsOptimizationWorkRunning => IsSheetOptimizationBusy || IsSolidWoodOptimizationBusy;
 
