@@ -66,7 +66,7 @@ namespace QuareTro.Builder
             double wallHeightFeet,
             double doorWidthFeet = DefaultDoorWidthFeet,
             int doorCount = 2,
-            PanelStockPreset stock = PanelStockPreset.EightFoot)
+            PanelStockPreset stock = PanelStockPreset.Size4x8)
         {
             var openings = Openings(wallLengthFeet, wallHeightFeet, doorWidthFeet, doorCount);
             var stagger = WallPanelLayout.DefaultStaggerInches(stock, PanelHangDirection.Horizontal);
@@ -75,14 +75,14 @@ namespace QuareTro.Builder
         }
 
         /// <summary>
-        /// Index 1 and any unknown index fall back to 6-in-12. Index 3 passes the door width
-        /// constant, 10, as the rise per 12.
+        /// Index 1 and any unknown index fall back to 6-in-12. Index 3 is the 12/12 item of the
+        /// pitch combos.
         /// </summary>
         public static RoofPitch PitchFromComboIndex(int index) => index switch
         {
             0 => RoofPitch.Common4,
             2 => RoofPitch.Common8,
-            3 => RoofPitch.FromRisePer12(DefaultDoorWidthFeet),
+            3 => RoofPitch.FromRisePer12(12),
             4 => RoofPitch.FromRisePer12(12),
             _ => RoofPitch.Common6
         };
@@ -91,7 +91,7 @@ namespace QuareTro.Builder
             double wallLengthFeet,
             double wallHeightFeet,
             RoofPitch pitch,
-            PanelStockPreset stock = PanelStockPreset.EightFoot)
+            PanelStockPreset stock = PanelStockPreset.Size4x8)
         {
             var lengthInches = wallLengthFeet * 12.0;
             var eaveInches = wallHeightFeet * 12.0;

@@ -1,7 +1,7 @@
 using System.Windows;
 using QuareTro.Builder.Services;
-using QuareTro.Builder.Services.Licensing;
-using QuareTro.Builder.Views;
+using QuareTro.Wpf.Services.Licensing;
+using QuareTro.Wpf.Views;
 
 namespace QuareTro.Builder;
 

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using QuareTro.Builder.Core;
 using QuareTro.Builder.Services;
-using QuareTro.Builder.Services.Licensing;
+using QuareTro.Wpf.Services.Licensing;
 using QuareTro.Builder.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
@@ -443,7 +443,7 @@ public partial class MainWindow : System.Windows.Window
         // The separate door opening list is built only for the single centered door. It feeds the
         // end-wall preview and the renderer, not the sheet totals, which come from
         // ShedSheathingLayout.
-        var doorOpenings = doors == ShedDoorPlacement.OneCenteredLeft
+        var doorOpenings = doors == ShedDoorPlacement.GableEnd
             ? ShedSheathingLayout.SingleDoorCentered(widthFt, wallHeightFt, doorWidthFt)
             : null;
 
@@ -524,7 +524,7 @@ public partial class MainWindow : System.Windows.Window
             {
                 breakdown.Add($"Floor: {b.FloorBase} boards base → {floorBoardPieces} order · {b.FloorBoardFaceWidthInches:0.##}\" face · {DeckBoardCatalog.BoardLabel(b.FloorBoardPreset)}");
             }
-            else if (floorMaterial == ShedFloorMaterial.GravelSkidsOther)
+            else if (floorMaterial == ShedFloorMaterial.NonPanelNotEstimated)
             {
                 breakdown.Add("Floor: gravel / skids / other — not estimated");
             }
@@ -953,7 +953,7 @@ public partial class MainWindow : System.Windows.Window
 
         // The garage example is fixed to 4×8 stock, horizontal hang and 10% waste. The tab has no
         // controls for these.
-        const PanelStockPreset panelStock = PanelStockPreset.Sheet4x8;
+        const PanelStockPreset panelStock = PanelStockPreset.Size4x8;
         var wallInput = GarageExampleLayout.WallInput(lengthFt, heightFt, doorWidthFt, doorCount, panelStock);
         // Waste is 0 here because waste is added only after wall and gable stock are nested
         // together below.
@@ -985,7 +985,7 @@ public partial class MainWindow : System.Windows.Window
         // This is a fixed 10% allowance rounded up to whole sheets. For example, a base of 13
         // gives 14.3, which becomes 15.
         var totalWithWaste = (int)Math.Ceiling(totalBase * 1.1);
-        var material = PanelMaterial.Ply;
+        var material = PanelMaterial.SheathingPlywoodHalfInch;
         var gableNote = includeGable && roofPitch.HasValue
             ? $" · gable {roofPitch.Value.Label} pitch · ridge +{roofPitch.Value.RidgeHeightInches(lengthFt * 12d) / 12d:0.#}′"
             : string.Empty;
@@ -1272,8 +1272,8 @@ public partial class MainWindow : System.Windows.Window
             h = hParsed;
         }
 
-        // Manual openings always start at top 0 and extend down by h.
-        list.Add(WallOpening.FromFeet(left, w, top: 0, h));
+        // Manual openings always start at the floor (bottom 0) and extend up by h.
+        list.Add(WallOpening.FromFeet(left, w, 0, h));
     }
 
     private void DrawPreview(double lengthFt, double heightFt, double waste)
@@ -1497,7 +1497,7 @@ public partial class MainWindow : System.Windows.Window
         return MainTabs.SelectedIndex switch
         {
             0 => new TabViewReport(
-                BuilderTabKind.GarageGable,
+                BuilderTabKind.GarageExample,
                 "Garage Gable",
                 _job,
                 _garageViewDetails.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries),

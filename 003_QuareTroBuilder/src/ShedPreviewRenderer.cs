@@ -52,13 +52,13 @@ public static class ShedPreviewRenderer
 
         // A gable draws the width wall (the triangle end), while a mono-slope draws the length
         // wall that carries the slope.
-        double elevWallIn = roofStyle == ShedRoofStyle.SymmetricGable
+        double elevWallIn = roofStyle == ShedRoofStyle.Gable
             ? totalWid
             : totalLen;
         double wallHIn = wallHeightFeet * 12;
         // For a mono-slope the rise runs across the full length, e.g. 4 in per foot over 120 in
         // gives 40 in.
-        double ridgeIn = roofStyle == ShedRoofStyle.SymmetricGable
+        double ridgeIn = roofStyle == ShedRoofStyle.Gable
             ? pitch.RidgeHeightInches(totalWid)
             : pitch.RisePerFootRun / 12.0 * totalLen;
         double envelopeTop = wallHIn + ridgeIn;
@@ -213,20 +213,20 @@ public static class ShedPreviewRenderer
         // For a mono-slope eaveY equals peakY, and the high end is drawn above it at eaveY −
         // ridgePx, so pad is measured from the low eave.
         double peakY = sectionTop + ElevationTopPad;
-        double eaveY = peakY + (roofStyle == ShedRoofStyle.SymmetricGable ? ridgePx : 0);
+        double eaveY = peakY + (roofStyle == ShedRoofStyle.Gable ? ridgePx : 0);
         double floorY = eaveY + wallHPx;
         // The returned height runs from sectionTop to the bottom dimension gutter, and callers add
         // it to sectionTop for the canvas size.
         double sectionHeight = floorY + ElevationDimBottom - sectionTop;
 
-        string title = roofStyle == ShedRoofStyle.SymmetricGable
+        string title = roofStyle == ShedRoofStyle.Gable
             ? "Gable-end elevation (width wall)"
             : "Side elevation (length wall — shed roof)";
 
         canvas.Children.Add(MakeText(title, 11, FontWeights.SemiBold,
             Color.FromRgb(0x50, 0x50, 0x50), originX, sectionTop - 18));
 
-        if (roofStyle == ShedRoofStyle.SymmetricGable)
+        if (roofStyle == ShedRoofStyle.Gable)
         {
             DrawGableElevation(
                 canvas,

@@ -1,6 +1,6 @@
 using System.Windows;
-using QuareTro.Builder.Services.Licensing;
-using QuareTro.Builder.Views;
+using QuareTro.Wpf.Services.Licensing;
+using QuareTro.Wpf.Views;
 
 namespace QuareTro.Builder.App;
 
@@ -9,11 +9,13 @@ public partial class App : Application
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
+        // Closing the gate or disclaimer dialog must not end the app before the main window is set.
+        ShutdownMode = ShutdownMode.OnExplicitShutdown;
         var lic = LicenseService.Instance;
         lic.Initialize();
         while (!lic.CanLaunch())
         {
-            var win = new ActivationWindow(blocking: true)
+            var win = new ActivationWindow(mandatoryGate: true)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
                 ShowInTaskbar = true
@@ -51,6 +53,7 @@ public partial class App : Application
         var main = new MainWindow { WindowStartupLocation = WindowStartupLocation.CenterScreen };
         // Otherwise the first window created, a dialog, would stay as MainWindow.
         MainWindow = main;
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
         main.Show();
     }
 }
