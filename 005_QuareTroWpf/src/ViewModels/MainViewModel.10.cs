@@ -7,15 +7,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using QuareTro.Core.Cnc;
-using QuareTro.Core.CsvImport;
-using QuareTro.Core.Geometry;
-using QuareTro.Core.PackingAlgo;
-using QuareTro.Core.Sheets;
-using QuareTro.Core.Solid;
+using QuareTro.Models;
 using QuareTro.Wpf.Converters;
-using QuareTro.Wpf.Infrastructure;
-using QuareTro.Wpf.Models;
 using QuareTro.Wpf.Services;
 
 namespace QuareTro.Wpf.ViewModels

@@ -14,8 +14,6 @@ using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using QuareTro.Models;
-using QuareTro.Optimizer;
-using QuareTro.Rendering;
 
 namespace QuareTro.Wpf.ViewModels;
 

@@ -342,8 +342,8 @@ namespace QuareTro.Wpf.ViewModels
             // jumps to step 1.
             if (QuickStartIsPickingPath)
             {
-                if (QuickStartPath == (int)QuickStartIntent.NotSet)
-                    QuickStartPath = (int)QuickStartIntent.Tour;
+                if (QuickStartPath == QuickStartPathPicker)
+                    QuickStartPath = QuickStartPathTour;
                 QuickStartStepIndex = 1;
                 return;
             }
@@ -367,7 +367,7 @@ namespace QuareTro.Wpf.ViewModels
             // The path is reset to NotSet at step 0, so the picker shows again, and the first tab
             // is selected.
             ShowQuickStart = true;
-            QuickStartPath = (int)QuickStartIntent.NotSet;
+            QuickStartPath = QuickStartPathPicker;
             QuickStartStepIndex = 0;
             ActiveTabIndex = 0;
         }
@@ -375,21 +375,21 @@ namespace QuareTro.Wpf.ViewModels
         [RelayCommand]
         private void ChooseQuickStartTour()
         {
-            QuickStartPath = (int)QuickStartIntent.Tour;
+            QuickStartPath = QuickStartPathTour;
             QuickStartStepIndex = 1;
         }
 
         [RelayCommand]
         private void ChooseQuickStartSheet()
         {
-            QuickStartPath = (int)QuickStartIntent.FirstSheet;
+            QuickStartPath = QuickStartPathSheet;
             QuickStartStepIndex = 1;
         }
 
         [RelayCommand]
         private void ChooseQuickStartSolid()
         {
-            QuickStartPath = (int)QuickStartIntent.FirstSolid;
+            QuickStartPath = QuickStartPathSolid;
             QuickStartStepIndex = 1;
         }
 
@@ -398,7 +398,7 @@ namespace QuareTro.Wpf.ViewModels
         {
             // Going back to step 0 with NotSet returns to the path picker without hiding the quick
             // start.
-            QuickStartPath = (int)QuickStartIntent.NotSet;
+            QuickStartPath = QuickStartPathPicker;
             QuickStartStepIndex = 0;
         }
 

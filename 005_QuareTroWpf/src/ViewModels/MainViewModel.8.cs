@@ -10,7 +10,6 @@ using QuareTro.Wpf.Services;
 using QuareTro.Wpf.Views;
 using SolidBracketLayoutViewModel = QuareTro.Wpf.ViewModels.MainViewModel.SolidBracketLayoutViewModel;
 using SheetLayoutViewModel = QuareTro.Wpf.ViewModels.MainViewModel.SheetLayoutViewModel;
-using AsciiBoxRect = QuareTro.Wpf.ViewModels.MainViewModel.AsciiBoxRect;
 
 namespace QuareTro.Wpf.ViewModels;
 

@@ -6,10 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using QuareTro.Core.Utilities;
 using QuareTro.Models;
-using QuareTro.Wpf.Models;
-using QuareTro.Wpf.Views;
 using WpfClipboard = System.Windows.Clipboard;
 
 namespace QuareTro.Wpf.ViewModels;

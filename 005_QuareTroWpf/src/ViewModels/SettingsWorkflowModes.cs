@@ -22,3 +22,14 @@ public enum SheetCutWorkflow
     StrictClearRipAndCrosscutPerSheet,
     CncNestCabinetParts
 }
+
+/// <summary>
+/// Remembered answer to the many-species prompt of a solid run. Stored as its number, so the
+/// values must keep their order.
+/// </summary>
+public enum MixedSpeciesSolidRunMode
+{
+    AskEachRun = 0,
+    UsePrimarySpeciesOnly = 1,
+    KeepSpeciesSeparated = 2
+}
