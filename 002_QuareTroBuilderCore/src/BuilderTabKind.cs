@@ -10,5 +10,6 @@ public enum BuilderTabKind
     Floor,
     Deck,
     Roof,
-    Shed
+    Shed,
+    ProductionJobSheet
 }
