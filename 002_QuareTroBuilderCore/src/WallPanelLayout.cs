@@ -385,6 +385,6 @@ public static class WallPanelLayout
             placements.Add(placement);
     }
 
-    private static WallLayoutResult Empty(string message) => new(
+    internal static WallLayoutResult Empty(string message) => new(
         0, 0, Array.Empty<PanelPlacement>(), Array.Empty<WallOpening>(), 0, 0, 0, 0, 0, 0, false, message);
 }
