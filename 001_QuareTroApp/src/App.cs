@@ -9,8 +9,12 @@ namespace QuareTro.App;
 
 public class App : Application
 {
+    [STAThread]
+    public static void Main() => new App().Run();
+
     protected override void OnStartup(StartupEventArgs e)
     {
+        ShutdownMode = ShutdownMode.OnExplicitShutdown;
         QuareTroWpfBootstrap.EnsureInitialized();
         // Subscribed before the licence loop so errors in the activation window are also caught.
         Current.DispatcherUnhandledException += OnDispatcherUnhandledException;
@@ -22,7 +26,7 @@ public class App : Application
         // window is re-read before CanLaunch is checked again.
         while (!svc.CanLaunch())
         {
-            var act = new ActivationWindow(fromStartup: true)
+            var act = new ActivationWindow(mandatoryGate: true)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
                 ShowInTaskbar = true,
@@ -47,6 +51,7 @@ public class App : Application
 
         var mainWindow = new QuareTro.Wpf.MainWindow();
         MainWindow = mainWindow;
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
         mainWindow.Show();
     }
 

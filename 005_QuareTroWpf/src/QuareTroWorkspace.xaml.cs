@@ -19,6 +19,7 @@ public partial class QuareTroWorkspace
     {
         QuareTroWpfBootstrap.EnsureInitialized();
         InitializeComponent();
+        DataContext = new MainViewModel();
         if (QuareTroWpfBootstrap.IsCabinetLogicHost)
             ApplyEmbeddedLightChrome();
         Loaded += OnLoaded;
