@@ -374,14 +374,17 @@ namespace QuareTro.Services
                                 shelfQueue.RemoveAt(i--);
                                 sheet.Shelves.RemoveAt(gIdx);
 
-                                // Split gap into leftover pieces (clear kerf between pieces)
-                                if (gap.Width - (rx + kerf) > geomTol)
+                                // Split gap into leftover pieces (clear kerf between pieces). A used
+                                // bottom strip becomes the current shelf, which takes over its leftovers,
+                                // also when a failed new shelf has moved the empty shelf line into it.
+                                bool continuesShelf = gap.IsTopRemainder;
+                                if (!continuesShelf && gap.Width - (rx + kerf) > geomTol)
                                     sheet.Shelves.Insert(gIdx, new Rect(gap.X + rx + kerf, gap.Y, gap.Width - (rx + kerf), ry, gap.IsShelfRemainder, false));
-                                if (gap.Height - (ry + kerf) > geomTol)
+                                if (!continuesShelf && gap.Height - (ry + kerf) > geomTol)
                                     sheet.Shelves.Add(new Rect(gap.X, gap.Y + ry + kerf, rx, gap.Height - (ry + kerf), false, false));
 
                                 // If we used the top remainder, update the current shelf geometry to match it
-                                if (gap.IsTopRemainder && gap.Y >= y + h - geomTol)
+                                if (continuesShelf)
                                 {
                                     y = gap.Y;
                                     x = gap.X + rx + kerf; // Continue the shelf to the right of the part
@@ -418,6 +421,9 @@ namespace QuareTro.Services
                     p.X = x; p.Y = y; p.Width = rw; p.Height = rh;
                     x += rw + kerf;
                     h = Math.Max(h, rh);
+                    // A taller part pushes the bottom strip of this shelf down.
+                    if (minimizeGaps && sheet.Shelves.RemoveAll(s => s.IsTopRemainder && s.Y < y + h + kerf - geomTol) > 0 && sheetBottom - (y + h + kerf) > geomTol)
+                        sheet.Shelves.Add(new Rect(trim.Left, y + h + kerf, sW - trim.Left - trim.Right, sheetBottom - (y + h + kerf), false, true));
                     sheet.PlacedParts.Add(p);
                     currentShelfParts.Add(p);
                     toPlace.Remove(p);
@@ -579,15 +585,17 @@ namespace QuareTro.Services
                                 elig2.RemoveAt(i--);
                                 sheet.Shelves.RemoveAt(gIdx);
 
-                                // Split gap into leftover pieces (clear kerf between pieces)
-                                if (gap.Height - (ry + kerf) > geomTol2)
+                                // Split gap into leftover pieces (clear kerf between pieces). A used
+                                // side strip becomes the current column, which takes over its leftovers.
+                                bool continuesColumn = gap.IsTopRemainder && gap.X >= x + colW - geomTol2;
+                                if (!continuesColumn && gap.Height - (ry + kerf) > geomTol2)
                                     sheet.Shelves.Insert(gIdx, new Rect(gap.X, gap.Y + ry + kerf, rx, gap.Height - (ry + kerf), gap.IsShelfRemainder, false));
-                                if (gap.Width - (rx + kerf) > geomTol2)
+                                if (!continuesColumn && gap.Width - (rx + kerf) > geomTol2)
                                     sheet.Shelves.Add(new Rect(gap.X + rx + kerf, gap.Y, gap.Width - (rx + kerf), ry, false, false));
 
                                 // Multiple bottom segments from one strip can all be IsTopRemainder.
                                 // Compare by X (column strip).
-                                if (gap.IsTopRemainder && gap.X >= x + colW - geomTol2)
+                                if (continuesColumn)
                                 {
                                     x = gap.X;
                                     y = gap.Y + ry + kerf;

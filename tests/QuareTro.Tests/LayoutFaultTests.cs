@@ -1,0 +1,67 @@
+using QuareTro.Models;
+using QuareTro.Services;
+
+namespace QuareTro.Tests;
+
+public class LayoutFaultTests
+{
+    private const double Kerf = 0.125;
+    private const double Tol = 1.0 / 64 + 1e-9;
+
+    /// <summary>Parts from "WxH WxH ...", ids p0, p1, ...</summary>
+    private static List<Part> Parts(string sizes) => sizes.Split(' ').Select((s, i) =>
+    {
+        var wh = s.Split('x');
+        return new Part { Id = "p" + i, Width = double.Parse(wh[0]), Height = double.Parse(wh[1]) };
+    }).ToList();
+
+    /// <summary>
+    /// Every placed part lies inside its sheet's usable area, keeps at least the kerf from every
+    /// other part, and is turned (with its sizes swapped) only where rotation is allowed.
+    /// </summary>
+    private static void AssertCuttable(PackingResult r, List<Part> source, bool allowRotation)
+    {
+        var t = r.EdgeTrims;
+        foreach (var sheet in r.Sheets)
+        {
+            double w = sheet.CustomWidth ?? r.SheetWidth, h = sheet.CustomHeight ?? r.SheetHeight;
+            var placed = sheet.PlacedParts;
+            for (int i = 0; i < placed.Count; i++)
+            {
+                var a = placed[i];
+                var o = source.Single(s => s.Id == a.Id);
+                Assert.True(a.X >= t.Left - Tol && a.Y >= t.Top - Tol && a.X + a.Width <= w - t.Right + Tol
+                    && a.Y + a.Height <= h - t.Bottom + Tol, $"{a.Id} at ({a.X},{a.Y}) {a.Width}x{a.Height} leaves the usable {w}x{h} sheet");
+                Assert.Equal(a.Rotated ? (o.Height, o.Width) : (o.Width, o.Height), (a.Width, a.Height));
+                Assert.False(a.Rotated && (!allowRotation || o.HasVisibleGrain), $"{a.Id} is turned");
+                foreach (var b in placed.Skip(i + 1))
+                    Assert.True(a.X + a.Width + Kerf <= b.X + Tol || b.X + b.Width + Kerf <= a.X + Tol
+                        || a.Y + a.Height + Kerf <= b.Y + Tol || b.Y + b.Height + Kerf <= a.Y + Tol,
+                        $"{a.Id} at ({a.X},{a.Y}) {a.Width}x{a.Height} and {b.Id} at ({b.X},{b.Y}) {b.Width}x{b.Height} are closer than the kerf");
+            }
+        }
+    }
+
+    private static PackingResult Optimize(List<Part> parts, CuttingStrategy? strategy, bool allowRotation = true,
+        bool disableGaps = true, List<Sheet>? inHouse = null)
+    {
+        var config = strategy is { } s ? new CutStrategyConfig
+        { Strategy = s, AllowPartRotation = allowRotation, DisableNonGuillotineGaps = disableGaps } : null;
+        return PlywoodOptimizer.OptimizeMultiStrategy(parts.Select(p => p.Clone()).ToList(), 48, 96, Kerf, 0.25,
+            allowRotation: allowRotation, config: config!, inHouseSheets: inHouse!);
+    }
+
+    [Theory]
+    // A shelf grown by a taller later part must push its bottom strip down.
+    [InlineData(CuttingStrategy.SmartAuto, true, "35x40 20x50 11x52 30x5")]
+    // A part placed in the bottom strip continues the shelf/column; the strip's own leftovers
+    // must not be handed out again, nor the empty shelf line that a failed new shelf left in it.
+    [InlineData(CuttingStrategy.SmartAuto, false, "24.82x11.97 24.5x11.82 45.88x58.8 12.09x22.58 14.09x6.9 41.46x4.13")]
+    [InlineData(CuttingStrategy.SmartAuto, false, "19.87x14.99 30.63x17.25 19.82x30.04 41.5x65.13 13.89x73.97 32.79x37.94 7.17x73.93 19.89x28.24 37.38x38.98 13.75x67.94 23.28x19.3 19.69x41.84")]
+    [InlineData(CuttingStrategy.RipFirstThenCrosscut, false, "18.89x22.08 4.44x11.37 16.95x14.33 6.78x70.45 24.29x25.92 27.73x51.63 20.96x14.99 32.79x34.27 22.99x45.31 41.87x7.1 5.82x77.45 29.05x76.96 4.31x10.35 30.32x14.82 2.35x59.04 16.81x6.63")]
+    public void PackersKeepPartsApart(CuttingStrategy strategy, bool disableGaps, string sizes)
+    {
+        var parts = Parts(sizes);
+        AssertCuttable(Optimize(parts, strategy, allowRotation: false, disableGaps: disableGaps), parts, allowRotation: false);
+    }
+}
