@@ -16,6 +16,45 @@ namespace QuareTro.Wpf.ViewModels
     public partial class MainViewModel : ObservableObject
     {
         [ObservableProperty]
+        public partial string StatusMessage { get; set; } = string.Empty;
+
+        [ObservableProperty]
+        public partial string StrategyLabel { get; set; } = "Strategy: -";
+
+        [ObservableProperty]
+        public partial string SheetsLabel { get; set; } = "Sheets used: -";
+
+        [ObservableProperty]
+        public partial string PlacedLabel { get; set; } = "Placed parts: -";
+
+        [ObservableProperty]
+        public partial string YieldLabel { get; set; } = "Yield: -";
+
+        [ObservableProperty]
+        public partial string MaterialCostLabel { get; set; } = "Material est: -";
+
+        [ObservableProperty]
+        public partial string LayoutHeader { get; set; } = "No cut layout yet. Run optimization first.";
+
+        [ObservableProperty]
+        public partial string LayoutMeta { get; set; } = string.Empty;
+
+        [ObservableProperty]
+        public partial string ImportStatusMessage { get; set; } = string.Empty;
+
+        [ObservableProperty]
+        public partial string LicenseStatusSummary { get; set; } = string.Empty;
+
+        [ObservableProperty]
+        public partial bool AllowRotation { get; set; } = true;
+
+        /// <summary>
+        /// False merges imported rows into the grid; true replaces the grid on import.
+        /// </summary>
+        [ObservableProperty]
+        public partial bool ReplacePartsOnImport { get; set; }
+
+        [ObservableProperty]
         public partial string LayoutTabWorkflowLabel { get; set; }
         [ObservableProperty]
         public partial string LayoutTabYieldComparisonLabel { get; set; }
@@ -120,7 +159,7 @@ namespace QuareTro.Wpf.ViewModels
         }
 
         [ObservableProperty]
-        public partial SheetCutWorkflow SheetCutWorkflow { get; set; } = SheetCutWorkflow.RoutedCnc;
+        public partial SheetCutWorkflow SheetCutWorkflow { get; set; } = SheetCutWorkflow.CncNestCabinetParts;
 
         partial void OnSheetCutWorkflowChanged(SheetCutWorkflow value)
         {
@@ -292,7 +331,7 @@ namespace QuareTro.Wpf.ViewModels
         public partial string SolidWoodSettingsSaveHint { get; set; } = string.Empty;
 
         [ObservableProperty]
-        public partial DimensionDisplayMode DimensionDisplayMode { get; set; } = DimensionDisplayMode.Imperial;
+        public partial DimensionDisplayMode DimensionDisplayMode { get; set; } = DimensionDisplayMode.ImperialFraction16;
 
         partial void OnDimensionDisplayModeChanged(DimensionDisplayMode value)
         {

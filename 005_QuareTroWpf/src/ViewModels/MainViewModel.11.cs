@@ -94,116 +94,283 @@ public partial class MainViewModel : ObservableObject
     /// </summary>
     internal static bool NearlyEqual(double a, double b) => Math.Abs(a - b) < 1e-06;
 
+    /// <summary>
+    /// Writes the dragged Rect B size and offset into the fields and saves them.
+    /// </summary>
     [RelayCommand]
-    private void FinalizeCombinedRoomDrag() => SaveCombinedRoomLayoutPreferences();
+    private void FinalizeCombinedRoomDrag()
+    {
+        if (!_hasPendingCombinedRoomDrag)
+            return;
 
+        // The pending values are read before the first field is set, because every field change
+        // clears the pending drag.
+        var (length, width, offsetX, offsetY) = (_pendingSecondRectLengthFeet, _pendingSecondRectWidthFeet,
+            _pendingSecondRectOffsetXFeet, _pendingSecondRectOffsetYFeet);
+        _hasPendingCombinedRoomDrag = false;
+        CoverageSecondRectLengthFeet = length;
+        CoverageSecondRectWidthFeet = width;
+        CoverageSecondRectOffsetXFeet = offsetX;
+        CoverageSecondRectOffsetYFeet = offsetY;
+        NotifyCoveragePlannerChanged();
+    }
+
+    /// <summary>
+    /// Drops a pending drag, so the preview returns to the Rect B fields.
+    /// </summary>
     [RelayCommand]
     private void ResetCombinedRoomDrag()
     {
-        // The session id is bumped before the reset, and preferences are saved last so they hold
-        // the reset layout.
-        CombinedRoomDragSessionId++;
-        ResetCombinedRoomLayoutAtWorldOrigin();
-        SaveCombinedRoomLayoutPreferences();
+        _hasPendingCombinedRoomDrag = false;
+        NotifyCoveragePlannerChanged();
     }
 
+    /// <summary>
+    /// A scope shortcut fills the "name contains" filter; no scope (All parts) clears it.
+    /// </summary>
     [RelayCommand]
     private void SelectMaterialScope(string? scope)
     {
-        // A null or empty scope changes nothing and does not rebuild the list.
-        if (string.IsNullOrEmpty(scope))
+        MaterialNameFilter = scope?.Trim() ?? string.Empty;
+    }
+
+    /// <summary>
+    /// Sets the material on every part the filter matches. A sheet row also sets the job's sheet
+    /// size, a solid row the nominal thickness when its Thick is above zero. Optimize is not run.
+    /// </summary>
+    [RelayCommand]
+    private void ApplyMaterial(MaterialOptionRow? option)
+    {
+        if (option is null)
+            return;
+
+        var matched = Parts.Where(p => PartMatchesScope(p, MaterialNameFilter)).ToList();
+        if (matched.Count == 0)
         {
+            StatusMessage = $"No parts matched '{MaterialNameFilter}'. Check the spelling or try a shorter word.";
             return;
         }
 
-        MaterialScope = MaterialScopeLabels.ParseOrDefault(scope);
-        PopulateMaterials();
+        foreach (var row in matched)
+            row.Material = option.DisplayName;
+
+        var status = $"Applied '{option.DisplayName}' to {matched.Count} part(s).";
+        if (IsSolidWoodLibraryMaterial(option))
+        {
+            if (option.ThicknessInches > 0)
+            {
+                SolidNominalThicknessInches = option.ThicknessInches;
+                status += $" Nominal thickness set to {FormatDimension(option.ThicknessInches)}.";
+            }
+        }
+        else if (option.IsSheetGood)
+        {
+            SheetWidth = option.SheetWidth;
+            SheetHeight = option.SheetHeight;
+            status += $" Sheet size set to {FormatSheetPartCutSizeLabel(option.SheetWidth, option.SheetHeight)}.";
+        }
+
+        StatusMessage = status;
+        OnPropertyChanged(nameof(MaterialScopeMatchSummary));
     }
 
     [RelayCommand]
-    private void ApplyMaterial(MaterialOptionRow? option) => ApplyMaterialOption(option);
+    private void AddSheetStockMaterial() =>
+        AddUserMaterial(CreateSheetMaterialOption(NextUserMaterialName("Custom sheet"), "Sheet Stock", 0.75, 48, 96));
 
     [RelayCommand]
-    private void AddSheetStockMaterial() => AddCustomSheetStockMaterial();
+    private void AddSolidWoodMaterial() =>
+        AddUserMaterial(CreateSolidMaterialOption(NextUserMaterialName("Custom solid"), "Solid Hardwood", 0));
 
-    [RelayCommand]
-    private void AddSolidWoodMaterial() => AddCustomSolidWoodMaterial();
+    /// <summary>
+    /// Names are the library's key when the costs file is read back, so each new row gets a name
+    /// of its own.
+    /// </summary>
+    private string NextUserMaterialName(string prefix)
+    {
+        var n = 1;
+        while (MaterialLibrary.Any(m => string.Equals(m.DisplayName, $"{prefix} {n}", StringComparison.OrdinalIgnoreCase)))
+            n++;
+        return $"{prefix} {n}";
+    }
 
+    private void AddUserMaterial(MaterialOptionRow row)
+    {
+        row.IsUserAdded = true;
+        InsertMaterialRow(row);
+        SaveMaterialCosts();
+        StatusMessage = $"Added '{row.DisplayName}' to the Material Library. Edit its name, size and cost in the list.";
+    }
+
+    /// <summary>
+    /// Only rows the user added can be removed; the built-in library stays.
+    /// </summary>
     [RelayCommand]
     private void RemoveMaterial(MaterialOptionRow? option)
     {
         // A null option is ignored.
-        if (option is not null)
+        if (option is null)
+            return;
+
+        if (!option.IsUserAdded)
         {
-            RemoveCustomMaterialLine(option);
+            StatusMessage = $"'{option.DisplayName}' is a built-in material and can't be removed.";
+            return;
         }
+
+        option.PropertyChanged -= OnMaterialOptionPropertyChanged;
+        MaterialLibrary.Remove(option);
+        SaveMaterialCosts();
+        StatusMessage = $"Removed '{option.DisplayName}' from the Material Library.";
     }
 
     [RelayCommand]
-    private void AddCustomRouterBit() => AddCustomRouterBitToCatalog();
+    private void AddCustomRouterBit()
+    {
+        var bit = new RouterBit { Name = "Custom bit", DiameterInches = 0.25, IsUserAdded = true };
+        RouterBits.Add(bit);
+        SelectedRouterBitId = bit.Id;
+        SaveUiPreferences();
+    }
 
+    /// <summary>
+    /// Removes the selected bit when the user added it, then selects the catalog default.
+    /// </summary>
     [RelayCommand]
-    private void RemoveSelectedRouterBit() => RemoveCustomRouterBit();
+    private void RemoveSelectedRouterBit()
+    {
+        var bit = RouterBits.FirstOrDefault(IsSelectedRouterBit);
+        if (bit is null || !bit.IsUserAdded)
+        {
+            StatusMessage = "Only router bits you added can be removed.";
+            return;
+        }
+
+        RouterBits.Remove(bit);
+        SelectedRouterBitId = QuareTro.Services.RouterBitCatalog.DefaultBitId;
+        SaveUiPreferences();
+    }
 
     [RelayCommand]
     private void ShowMasterHelp()
     {
-        ScrollWorkspaceToSection("Overview");
-        RefreshMasterHelpMarkdown();
+        var win = new HelpWindow();
+        QuareTro.Wpf.Services.WpfDialogOwner.ApplyTo(win, Application.Current?.MainWindow);
+        win.ShowDialog();
     }
 
+    /// <summary>
+    /// Runs the sheet optimizer in the selected workflow: rip-first columns, strict guillotine
+    /// (each compared with the other), or CNC nesting with the router-bit spacing. The result
+    /// fills the summary labels and the Layout tab.
+    /// </summary>
     [RelayCommand(CanExecute = nameof(CanExecuteOptimization))]
     private async Task RunOptimizationAsync()
     {
-        // A blank-parts alert stops the run before the router bit or parts are saved.
-        if (!string.IsNullOrEmpty(BlankPartsAlert))
-        {
-            StatusMessage = BlankPartsAlert;
-            return;
-        }
-
-        // Invoke is synchronous, so the router bit from the UI is applied before parts are saved
-        // and the request is built; without an Application nothing is applied.
-        Application.Current?.Dispatcher.Invoke(ApplyRouterBitFromUi);
-        SaveBoardParts();
-
-        // Validation runs on the parts just saved, including board dimensions.
-        if (!ValidateBoardPartsForOptimization(includeBoardDimensions: true))
-        {
-            return;
-        }
-
-        IsBusy = true;
-        ShowPartsFullscreen = false;
-        LayoutZoom = 1.0;
-        StatusMessage = AppText.T("StatusComputing");
-
         try
         {
-            var request = BuildRequest(includeBoardDimensions: true);
-            // The optimizer runs on the thread pool so the window stays responsive; ApplyResult
-            // runs after the await on the calling context.
-            var result = await Task.Run(() => BoardOptimizer.Optimize(request));
-            ApplyResult(result);
+            ValidateMaterialAssignments(solidRun: false);
+            var parts = BuildPartsFromGrid();
+            if (parts.Count == 0)
+            {
+                throw new InvalidOperationException("Add at least one valid part row before running optimization.");
+            }
+
+            IsSheetOptimizationBusy = true;
+            var workflow = EffectiveSheetCutWorkflow(SheetCutWorkflow);
+            StatusMessage = $"Running sheet optimization ({ShortSheetWorkflowCaption(workflow)})…";
+            var config = new CutStrategyConfig
+            {
+                Strategy = CuttingStrategy.CncNesting,
+                AllowPartRotation = AllowRotation,
+                KerfWidth = EffectiveSheetKerf,
+                EdgeTrim = EdgeTrim,
+                TrimLeft = EdgeTrim,
+                TrimRight = EdgeTrim,
+                TrimTop = EdgeTrim,
+                TrimBottom = EdgeTrim,
+                MaterialHasGrain = MaterialHasGrain,
+                MatchGrainDirection = MatchGrainDirection,
+                SheetWidth = SheetWidth,
+                SheetHeight = SheetHeight
+            };
+
+            // The run gets cloned parts, as the solid run does, so grid edits cannot reach it.
+            var runSnap = parts.ConvertAll(p => p.Clone());
+            var result = await Task.Run(() => workflow switch
+            {
+                SheetCutWorkflow.StrictClearRipAndCrosscutPerSheet =>
+                    RunSheetOptimizationWithStrictSheetGuard(runSnap, BuildStrictShopConfig(config)),
+                SheetCutWorkflow.CncNestCabinetParts => RunSheetOptimizationGrouped(runSnap, config),
+                _ => RunSheetOptimizationWithRipFirstFallback(runSnap, BuildRipFirstShopConfig(config))
+            }).ConfigureAwait(true);
+
+            result.AppliedStrictSheetGuard = workflow == SheetCutWorkflow.StrictClearRipAndCrosscutPerSheet;
+            _lastOptimizeAppliedStrictSheetGuard = result.AppliedStrictSheetGuard;
+            _lastSheetLayoutWorkflow = workflow;
+            switch (workflow)
+            {
+                case SheetCutWorkflow.StrictClearRipAndCrosscutPerSheet:
+                    _lastYieldStrict = result.Yield;
+                    _lastSheetsStrict = result.Sheets.Count;
+                    break;
+                case SheetCutWorkflow.CncNestCabinetParts:
+                    _lastYieldCnc = result.Yield;
+                    _lastSheetsCnc = result.Sheets.Count;
+                    break;
+                default:
+                    _lastYieldRipFirstShop = result.Yield;
+                    _lastSheetsRipFirstShop = result.Sheets.Count;
+                    break;
+            }
+
+            var placed = result.Sheets.Sum(s => s.PlacedParts.Count);
+            StrategyLabel = $"Strategy: {result.StrategyName}";
+            SheetsLabel = $"Sheets used: {result.Sheets.Count}";
+            PlacedLabel = $"Placed parts: {placed}";
+            YieldLabel = result.Sheets.Count > 0 ? $"Yield: {result.Yield:P2}" : "Yield: -";
+            MaterialCostLabel = "Material est: -";
+
+            var (normal, rotated, unknown) = AuditPlacedPartOrientation(runSnap, result);
+            var message = new StringBuilder();
+            message.AppendLine($"{ShortSheetWorkflowCaption(workflow)}: {result.Sheets.Count} sheet(s), {placed} part(s) placed, yield {result.Yield:P1}.");
+            message.AppendLine($"Orientation: {normal} as entered, {rotated} rotated" + (unknown > 0 ? $", {unknown} unmatched." : "."));
+            if (result.UnplacedParts.Count > 0)
+            {
+                message.AppendLine();
+                message.AppendLine("Unplaced:");
+                foreach (var part in result.UnplacedParts.Take(12))
+                    message.AppendLine($"- {part.Id} ({part.Width:0.###} x {part.Height:0.###})");
+                if (result.UnplacedParts.Count > 12)
+                    message.AppendLine("...");
+            }
+
+            StatusMessage = message.ToString();
+            _lastOptimizationResult = result;
+            _lastSolidOptimizationResult = null;
+            BuildSheetLayouts(result);
+            RefreshPartLabelPrintAvailability();
+            ActiveTabIndex = TabLayout;
+            RefreshLayoutTabSheetOutcomeLabels();
+            if (!_firstSuccessCheckpointShown && !ShowGuidedDemo)
+            {
+                _firstSuccessCheckpointShown = true;
+                ShowFirstSuccessCheckpoint = true;
+            }
         }
         catch (Exception ex)
         {
-            // The dialog includes the full exception text, the status line only its message.
-            StatusMessage = AppText.T("StatusOptimizationFailed", ex.Message);
-            MessageBox.Show(
-                AppText.T("DialogOptimizationMessage", ex.Message, ex.ToString()),
-                AppText.T("DialogOptimizationTitle"),
-                MessageBoxButton.OK,
-                MessageBoxImage.Error);
+            StrategyLabel = "Strategy: Error";
+            SheetsLabel = "Sheets used: -";
+            PlacedLabel = "Placed parts: -";
+            YieldLabel = "Yield: -";
+            MaterialCostLabel = "Material est: -";
+            StatusMessage = "Sheet optimization failed: " + ex.Message;
+            ShowOptimizationBlockedDialog(ex, solidRun: false);
         }
         finally
         {
-            // Busy state is cleared whether the run succeeded or threw.
-            IsBusy = false;
-            OptimizeVerbButtonBrush = null;
-            PartRows.Clear();
-            RecentSheetMixRows.Clear();
-            RecentSheetMixOptions.Clear();
+            IsSheetOptimizationBusy = false;
         }
     }
 
@@ -221,49 +388,29 @@ public partial class MainViewModel : ObservableObject
         System.Windows.Application.Current.Shutdown();
     }
 
+    /// <summary>
+    /// Seeds the material library (with the saved costs and user rows) and the router bits, loads
+    /// the saved preferences, then the licence and workflow banners and the bundled sample list.
+    /// </summary>
     public MainViewModel()
     {
-        GuidedDemoState = GuidedDemoInterop.LoadState();
-        var prefs = LoadUiPreferences();
-        GetBundledTourGuideJson();
-        GetBundledTourWalkthroughJson();
-        GetBundledSheetGuideJson();
-        GetBundledCncGuideJson();
-        SelectedSnapshotTarget = _snapshotTargets[0];
-        SelectedSheetGrainEdge = prefs.SheetGrainEdgeIndex;
-        UseMetricDisplay = prefs.UseMetricDisplay;
-        // With no stored display mode it follows the metric flag: 1 for metric, 0 otherwise.
-        DimensionDisplayMode = prefs.DimensionDisplayMode ?? (prefs.UseMetricDisplay ? 1 : 0);
-        IsQuickStartDismissed = prefs.QuickStartDismissed;
-        // Out-of-range stored values are clamped, so 5 becomes 2 and -1 becomes 0.
-        MixedSpeciesSolidRunMode = Math.Clamp(prefs.MixedSpeciesSolidRunMode, 0, 2);
-        // A negative stored unit cost becomes 0.
-        CoverageUnitCost = Math.Max(0d, prefs.CoverageUnitCost);
-        SelectedCoverageCuttingDirectionIndex = Math.Clamp(prefs.CoverageDirectionIndex, 0, 2);
-        RebuildQuickStartCards();
-        UpdateLayoutLegendColors();
-        HookCombinedRoomHipsPropertyChanges();
-        RebuildTableSawPresetViewModels();
-        RebuildSlidingSawPresetViewModels();
-        RebuildSmallCirclePresetViewModels();
-        RefreshMasterHelpMarkdown();
-        LoadRouterBitCatalog();
-        LoadSheetStockCatalog();
-        PopulateMaterials();
-        PopulateSolidWoodData();
-        InitializeSolidWoodMixedControls();
-        LoadSamplePartsList();
-        LoadableUnzipOptions = CreateDefaultLoadableUnzipOptions();
-        // The router bit and sheet stock are applied only after the catalogs and sample parts are
-        // loaded.
-        ApplyRouterBitFromUi();
-        ApplySheetStock();
-        // Coverage products load without a reset, then the plan is recalculated once from them.
-        LoadCoverageProductsWithoutReset();
-        RecalculateCoveragePlan();
-        AppendSavedSheetsUsingAction = new RelayCommand(AppendSavedSheetsUsing);
-        AppendSavedSheetsRemovingAction = new RelayCommand(AppendSavedSheetsRemoving);
-        EnsureHelpCopyLoaded();
+        // Seed rows are added already sorted and subscribed only after the saved costs are
+        // applied, so loading does not write the costs file once per value.
+        var seeds = BuildSeedMaterials();
+        Array.Sort(seeds, CompareMaterialRows);
+        foreach (var row in seeds)
+            MaterialLibrary.Add(row);
+        LoadMaterialCosts();
+        MergeMissingSeedMaterials();
+        AttachMaterialCostHandlers();
+
+        foreach (var bit in QuareTro.Services.RouterBitCatalog.CreateDefaults())
+            RouterBits.Add(bit);
+        LoadUiPreferences();
+
+        RefreshLicenseBanner();
+        TryLoadBundledDemoParts(showUiOnError: false, setStatusMessage: false);
+        RefreshSheetCutWorkflowGuidance();
     }
 
     private sealed partial class UiPreferences

@@ -571,4 +571,415 @@ public partial class MainViewModel : ObservableObject
             // Ignore cost persistence failures.
         }
     }
+
+    /// <summary>
+    /// Writes every remembered setting to the per-user preferences file. Nothing is written while
+    /// the file is being loaded, and any failure is ignored, as for the material costs.
+    /// </summary>
+    private void SaveUiPreferences()
+    {
+        if (_isLoadingUiPreferences)
+            return;
+
+        try
+        {
+            string path = GetUiPreferencesPath();
+            string? dir = Path.GetDirectoryName(path);
+            if (!string.IsNullOrWhiteSpace(dir) && !Directory.Exists(dir))
+                Directory.CreateDirectory(dir);
+
+            var prefs = new UiPreferences
+            {
+                AssumeVisibleGrainForTesting = AssumeVisibleGrainForTesting,
+                PartGrainDirectionLabel = PartGrainDirectionLabel,
+                MaterialHasGrain = MaterialHasGrain,
+                MatchGrainDirection = MatchGrainDirection,
+                UsePreferredSolidStockWidths = UsePreferredSolidStockWidths,
+                UseFineImperialFractions = UseFineImperialFractions,
+                SolidNominalThicknessInches = SolidNominalThicknessInches,
+                CoverageRoomShapeIndex = CoverageRoomShapeIndex,
+                CoverageRoomLengthFeet = CoverageRoomLengthFeet,
+                CoverageRoomWidthFeet = CoverageRoomWidthFeet,
+                CoveragePieceLengthInches = CoveragePieceLengthInches,
+                CoveragePieceWidthInches = CoveragePieceWidthInches,
+                CoverageWastePercent = CoverageWastePercent,
+                CoverageLNotchWidthFeet = CoverageLNotchWidthFeet,
+                CoverageLNotchDepthFeet = CoverageLNotchDepthFeet,
+                CoverageSecondRectLengthFeet = CoverageSecondRectLengthFeet,
+                CoverageSecondRectWidthFeet = CoverageSecondRectWidthFeet,
+                CoverageSecondRectOffsetXFeet = CoverageSecondRectOffsetXFeet,
+                CoverageSecondRectOffsetYFeet = CoverageSecondRectOffsetYFeet,
+                ShowGrainOverlayInLayout = ShowGrainOverlayInLayout,
+                ShowDatumCoordinateCallouts = ShowDatumCoordinateCallouts,
+                SheetCutWorkflow = (int)SheetCutWorkflow,
+                Kerf = Kerf,
+                EdgeTrim = EdgeTrim,
+                InputLengthThenWidthForSheetParts = InputLengthThenWidthForSheetParts,
+                PartGroupColumnHeader = PartGroupColumnHeader,
+                LabelPrintIncludePartName = LabelPrintIncludePartName,
+                LabelPrintIncludeCutSize = LabelPrintIncludeCutSize,
+                LabelPrintIncludeMaterial = LabelPrintIncludeMaterial,
+                LabelPrintIncludeGroupTag = LabelPrintIncludeGroupTag,
+                LabelPrintIncludeSheetNumber = LabelPrintIncludeSheetNumber,
+                SolidBoardLength = SolidBoardLength,
+                SolidKerfWidth = SolidKerfWidth,
+                SolidExtraWidth = SolidExtraWidth,
+                SolidExtraLength = SolidExtraLength,
+                SolidBoardStartTrim = SolidBoardStartTrim,
+                SolidBoardEndTrim = SolidBoardEndTrim,
+                SelectedRouterBitId = SelectedRouterBitId,
+                RouterBitClearanceInches = RouterBitClearanceInches,
+                UserRouterBits = RouterBits
+                    .Where(b => b.IsUserAdded)
+                    .Select(b => new RouterBitPreference { Id = b.Id, Name = b.Name, DiameterInches = b.DiameterInches })
+                    .ToList(),
+                SolidCrosscutGap = SolidCrosscutGap,
+                SolidEdgeTrim = SolidEdgeTrim,
+                SolidAdditionalStockWidthsCsv = SolidAdditionalStockWidthsCsv,
+                SlidingSawKerfInches = _slidingSawKerfInches,
+                SlidingSawEdgeTrimInches = _slidingSawEdgeTrimInches,
+                SlidingSawNotes = _slidingSawNotes,
+                SlidingSawPhotoPath = _slidingSawPhotoPath,
+                PartsGridColumnKeys = _partsGridColumnKeys,
+                PartsGridColumnWidths = _partsGridColumnWidths,
+                SheetGrainEdgeIndex = SheetGrainEdgeIndex,
+                UseMetricDisplay = UseMetricDisplay,
+                DimensionDisplayMode = (int)DimensionDisplayMode,
+                QuickStartDismissed = !ShowQuickStart,
+                MixedSpeciesSolidRunMode = (int)_mixedSpeciesSolidRunMode,
+                CoverageUnitCost = CoverageUnitCost,
+                CoverageDirectionIndex = CoverageDirectionIndex
+            };
+            File.WriteAllText(path, JsonSerializer.Serialize(prefs, new JsonSerializerOptions { WriteIndented = true }));
+        }
+        catch
+        {
+            // Ignore preference persistence failures.
+        }
+    }
+
+    /// <summary>
+    /// Applies the saved preferences over the initial values. A missing or unreadable file keeps
+    /// the initial values; stored indices are clamped to their ranges. The router bit falls back
+    /// to the catalog default when the saved one is gone, and the quick start shows until it is
+    /// dismissed.
+    /// </summary>
+    private void LoadUiPreferences()
+    {
+        _isLoadingUiPreferences = true;
+        try
+        {
+            UiPreferences? prefs = null;
+            try
+            {
+                string path = GetUiPreferencesPath();
+                if (File.Exists(path))
+                    prefs = JsonSerializer.Deserialize<UiPreferences>(File.ReadAllText(path));
+            }
+            catch
+            {
+                // Keep the initial values if the preferences file cannot be read.
+            }
+
+            if (prefs is not null)
+            {
+                AssumeVisibleGrainForTesting = prefs.AssumeVisibleGrainForTesting;
+                if (!string.IsNullOrWhiteSpace(prefs.PartGrainDirectionLabel))
+                    PartGrainDirectionLabel = prefs.PartGrainDirectionLabel;
+                MaterialHasGrain = prefs.MaterialHasGrain;
+                MatchGrainDirection = prefs.MatchGrainDirection;
+                UsePreferredSolidStockWidths = prefs.UsePreferredSolidStockWidths;
+                SolidNominalThicknessInches = prefs.SolidNominalThicknessInches;
+                CoverageRoomShapeIndex = Math.Clamp(prefs.CoverageRoomShapeIndex, 0, 2);
+                CoverageRoomLengthFeet = prefs.CoverageRoomLengthFeet;
+                CoverageRoomWidthFeet = prefs.CoverageRoomWidthFeet;
+                CoveragePieceLengthInches = prefs.CoveragePieceLengthInches;
+                CoveragePieceWidthInches = prefs.CoveragePieceWidthInches;
+                CoverageWastePercent = prefs.CoverageWastePercent;
+                CoverageLNotchWidthFeet = prefs.CoverageLNotchWidthFeet;
+                CoverageLNotchDepthFeet = prefs.CoverageLNotchDepthFeet;
+                CoverageSecondRectLengthFeet = prefs.CoverageSecondRectLengthFeet;
+                CoverageSecondRectWidthFeet = prefs.CoverageSecondRectWidthFeet;
+                CoverageSecondRectOffsetXFeet = prefs.CoverageSecondRectOffsetXFeet;
+                CoverageSecondRectOffsetYFeet = prefs.CoverageSecondRectOffsetYFeet;
+                ClampCoveragePlannerToSafePreviewLimits();
+                ShowGrainOverlayInLayout = prefs.ShowGrainOverlayInLayout;
+                ShowDatumCoordinateCallouts = prefs.ShowDatumCoordinateCallouts;
+                if (prefs.SheetCutWorkflow is int workflow && Enum.IsDefined(typeof(SheetCutWorkflow), workflow))
+                    SheetCutWorkflow = (SheetCutWorkflow)workflow;
+                Kerf = prefs.Kerf;
+                EdgeTrim = prefs.EdgeTrim;
+                InputLengthThenWidthForSheetParts = prefs.InputLengthThenWidthForSheetParts;
+                if (!string.IsNullOrWhiteSpace(prefs.PartGroupColumnHeader))
+                    PartGroupColumnHeader = prefs.PartGroupColumnHeader;
+                LabelPrintIncludePartName = prefs.LabelPrintIncludePartName ?? LabelPrintIncludePartName;
+                LabelPrintIncludeCutSize = prefs.LabelPrintIncludeCutSize ?? LabelPrintIncludeCutSize;
+                LabelPrintIncludeMaterial = prefs.LabelPrintIncludeMaterial ?? LabelPrintIncludeMaterial;
+                LabelPrintIncludeGroupTag = prefs.LabelPrintIncludeGroupTag ?? LabelPrintIncludeGroupTag;
+                LabelPrintIncludeSheetNumber = prefs.LabelPrintIncludeSheetNumber ?? LabelPrintIncludeSheetNumber;
+                SolidBoardLength = prefs.SolidBoardLength;
+                SolidKerfWidth = prefs.SolidKerfWidth;
+                SolidExtraWidth = prefs.SolidExtraWidth;
+                SolidExtraLength = prefs.SolidExtraLength;
+                SolidBoardStartTrim = prefs.SolidBoardStartTrim;
+                SolidBoardEndTrim = prefs.SolidBoardEndTrim;
+                RouterBitClearanceInches = prefs.RouterBitClearanceInches;
+                foreach (var bit in prefs.UserRouterBits ?? new List<RouterBitPreference>())
+                {
+                    if (RouterBits.All(b => b.Id != bit.Id))
+                        RouterBits.Add(new QuareTro.Models.RouterBit { Id = bit.Id, Name = bit.Name, DiameterInches = bit.DiameterInches, IsUserAdded = true });
+                }
+                SolidCrosscutGap = prefs.SolidCrosscutGap;
+                SolidEdgeTrim = prefs.SolidEdgeTrim;
+                SolidAdditionalStockWidthsCsv = prefs.SolidAdditionalStockWidthsCsv ?? string.Empty;
+                _slidingSawKerfInches = prefs.SlidingSawKerfInches ?? _slidingSawKerfInches;
+                _slidingSawEdgeTrimInches = prefs.SlidingSawEdgeTrimInches ?? _slidingSawEdgeTrimInches;
+                _slidingSawNotes = prefs.SlidingSawNotes ?? _slidingSawNotes;
+                _slidingSawPhotoPath = prefs.SlidingSawPhotoPath;
+                _partsGridColumnKeys = PartsGridColumnIds.IsValidOrder(prefs.PartsGridColumnKeys) ? prefs.PartsGridColumnKeys : null;
+                _partsGridColumnWidths = PartsGridColumnIds.IsValidWidths(prefs.PartsGridColumnWidths) ? prefs.PartsGridColumnWidths : null;
+                SheetGrainEdgeIndex = Math.Clamp(prefs.SheetGrainEdgeIndex, 0, 1);
+                // Files written before the display mode was stored only say whether metric was on.
+                DimensionDisplayMode = prefs.DimensionDisplayMode is int mode && Enum.IsDefined(typeof(DimensionDisplayMode), mode)
+                    ? (DimensionDisplayMode)mode
+                    : prefs.UseMetricDisplay ? DimensionDisplayMode.Metric : DimensionDisplayMode.ImperialFraction16;
+                _mixedSpeciesSolidRunMode = (MixedSpeciesSolidRunMode)Math.Clamp(prefs.MixedSpeciesSolidRunMode, 0, 2);
+                CoverageUnitCost = Math.Max(0d, prefs.CoverageUnitCost);
+                CoverageDirectionIndex = Math.Clamp(prefs.CoverageDirectionIndex, 0, 1);
+            }
+
+            SelectedRouterBitId = RouterBits.Any(b => b.Id == prefs?.SelectedRouterBitId)
+                ? prefs!.SelectedRouterBitId
+                : QuareTro.Services.RouterBitCatalog.DefaultBitId;
+            ShowQuickStart = !(prefs?.QuickStartDismissed ?? false);
+        }
+        finally
+        {
+            _isLoadingUiPreferences = false;
+        }
+    }
+
+    /// <summary>
+    /// Raises every coverage value derived from the room, piece and drag state, and redraws the
+    /// floor preview while the Coverage Planner tab is open.
+    /// </summary>
+    private void RefreshCoveragePlannerPreview()
+    {
+        foreach (var name in CoveragePlannerDerivedProperties)
+            OnPropertyChanged(name);
+        if (ActiveTabIndex == TabCoveragePlanner)
+            BuildCoverageFloorPreview();
+    }
+
+    private void NotifyCoveragePlannerChanged()
+    {
+        RefreshCoveragePlannerPreview();
+        SaveUiPreferences();
+    }
+
+    private static readonly string[] CoveragePlannerDerivedProperties =
+    {
+        nameof(CoverageAreaLabel), nameof(CoveragePiecesLabel), nameof(CoveragePatternLabel), nameof(CoverageCostLabel),
+        nameof(CoveragePreviewSummaryLabel), nameof(CoverageNotchWidthLabel), nameof(CoverageNotchDepthLabel),
+        nameof(CoverageDirectionLabel), nameof(CoverageRoomShapeLabel), nameof(CoverageRoomPreviewWidth),
+        nameof(CoverageRoomPreviewHeight), nameof(CoverageRoomPreviewMainWidth), nameof(CoverageRoomPreviewMainHeight),
+        nameof(CoverageRoomPreviewCutoutX), nameof(CoverageRoomPreviewCutoutWidth), nameof(CoverageRoomPreviewCutoutHeight),
+        nameof(CoverageRoomPreviewSecondRectX), nameof(CoverageRoomPreviewSecondRectY), nameof(CoverageRoomPreviewSecondRectWidth),
+        nameof(CoverageRoomPreviewSecondRectHeight), nameof(CoverageRoomPreviewSecondRectHandleX),
+        nameof(CoverageRoomPreviewSecondRectHandleY), nameof(HasPendingCombinedRoomDrag), nameof(IsCombinedRoomDragDirty),
+        nameof(IsCombinedRoomDragMode), nameof(DragRectBLengthFeet), nameof(DragRectBWidthFeet), nameof(DragRectBOffsetXFeet),
+        nameof(DragRectBOffsetYFeet), nameof(CombinedRoomDragStatus)
+    };
+
+    /// <summary>
+    /// Preview geometry in pixels. The room's bounding box is scaled so its longer side is
+    /// CoveragePreviewMaxWidthPixels; X runs along the room length. Width and Height name the
+    /// whole preview.
+    /// </summary>
+    private readonly record struct CoverageRoomPreviewDimensions(
+        double PreviewWidth,
+        double PreviewHeight,
+        double MainWidth,
+        double MainHeight,
+        double CutoutX,
+        double CutoutWidth,
+        double CutoutHeight,
+        double SecondRectX,
+        double SecondRectY,
+        double SecondRectWidth,
+        double SecondRectHeight)
+    {
+        public double Width => PreviewWidth;
+        public double Height => PreviewHeight;
+    }
+
+    /// <summary>
+    /// The L notch is drawn at maximum X and minimum Y with the same limits as the area and the
+    /// hit test; Rect B follows a pending drag.
+    /// </summary>
+    private CoverageRoomPreviewDimensions GetCoverageRoomPreviewDimensions()
+    {
+        var (boundsX, boundsY) = GetCoverageBoundsFeet();
+        double scale = CoveragePreviewMaxWidthPixels / Math.Max(boundsX, boundsY);
+        double mainLength = Math.Max(1, CoverageRoomLengthFeet);
+        double mainWidth = Math.Max(1, CoverageRoomWidthFeet);
+
+        double notchWidth = 0, notchDepth = 0;
+        if (IsLShapedRoom)
+        {
+            notchWidth = Math.Min(Math.Max(0.0, CoverageLNotchWidthFeet), Math.Max(0.0, CoverageRoomLengthFeet - 0.1));
+            notchDepth = Math.Min(Math.Max(0.0, CoverageLNotchDepthFeet), Math.Max(0.0, CoverageRoomWidthFeet - 0.1));
+        }
+
+        var second = IsCombinedRoom ? GetSecondaryRectFeet() : default;
+        return new CoverageRoomPreviewDimensions(
+            boundsX * scale,
+            boundsY * scale,
+            mainLength * scale,
+            mainWidth * scale,
+            (mainLength - notchWidth) * scale,
+            notchWidth * scale,
+            notchDepth * scale,
+            second.OffsetX * scale,
+            second.OffsetY * scale,
+            second.Length * scale,
+            second.Width * scale);
+    }
+
+    /// <summary>
+    /// A rectangle is counted in courses across the room and pieces along each course, with an
+    /// end cut per course when the run is no whole number of pieces. L and combined rooms are
+    /// counted by area. Waste is added on top and the total rounded up.
+    /// </summary>
+    private CoverageEstimate CalculateCoverageEstimate()
+    {
+        if (CoverageRoomLengthFeet <= 0 || CoverageRoomWidthFeet <= 0
+            || CoveragePieceLengthInches <= 0 || CoveragePieceWidthInches <= 0)
+            return default;
+
+        double roomArea = CalculateCoverageRoomAreaSqFt();
+        double pieceArea = CoveragePieceLengthInches * CoveragePieceWidthInches / 144.0;
+        double wasteFactor = 1 + Math.Max(0, CoverageWastePercent) / 100.0;
+        int courses = 0, piecesPerCourse = 0, endCuts = 0, basePieces;
+        bool areaOnly = IsLShapedRoom || IsCombinedRoom;
+        if (areaOnly)
+        {
+            basePieces = (int)Math.Ceiling(roomArea / pieceArea - 1e-9);
+        }
+        else
+        {
+            // Direction 0 runs the material length along the room length.
+            double alongInches = (CoverageDirectionIndex == 0 ? CoverageRoomLengthFeet : CoverageRoomWidthFeet) * 12.0;
+            double acrossInches = (CoverageDirectionIndex == 0 ? CoverageRoomWidthFeet : CoverageRoomLengthFeet) * 12.0;
+            courses = (int)Math.Ceiling(acrossInches / CoveragePieceWidthInches - 1e-9);
+            piecesPerCourse = (int)Math.Ceiling(alongInches / CoveragePieceLengthInches - 1e-9);
+            double leftover = alongInches - Math.Floor(alongInches / CoveragePieceLengthInches + 1e-9) * CoveragePieceLengthInches;
+            endCuts = leftover > 0.01 ? courses : 0;
+            basePieces = courses * piecesPerCourse;
+        }
+
+        int withWaste = (int)Math.Ceiling(basePieces * wasteFactor - 1e-9);
+        return new CoverageEstimate(true, roomArea, pieceArea, courses, piecesPerCourse, basePieces, withWaste, endCuts,
+            withWaste * Math.Max(0, CoverageUnitCost), areaOnly);
+    }
+
+    private static double ClampCoverageRoomSideFeet(double feet) => Math.Clamp(feet, 1d, CoverageMaxRoomSideFeet);
+
+    /// <summary>
+    /// Feet per preview pixel on each axis, so the view can turn a mouse move into feet. (0, 0)
+    /// when the preview has no size.
+    /// </summary>
+    public (double FeetPerPixelX, double FeetPerPixelY) GetCoveragePreviewFeetPerPixel()
+    {
+        var dims = GetCoverageRoomPreviewDimensions();
+        if (dims.PreviewWidth <= 0 || dims.PreviewHeight <= 0)
+            return (0, 0);
+        var (boundsX, boundsY) = GetCoverageBoundsFeet();
+        return (boundsX / dims.PreviewWidth, boundsY / dims.PreviewHeight);
+    }
+
+    public void SetCombinedRoomPointerActive(bool active)
+    {
+        _isCombinedRoomPointerActive = active;
+        OnPropertyChanged(nameof(IsCombinedRoomDragMode));
+    }
+
+    /// <summary>
+    /// Starts a preview-only edit of Rect B from the stored fields. A drag already pending keeps
+    /// its values, so several drags add up until they are finalized or reset.
+    /// </summary>
+    public void BeginCombinedRoomDrag()
+    {
+        if (_hasPendingCombinedRoomDrag)
+            return;
+
+        _pendingSecondRectLengthFeet = CoverageSecondRectLengthFeet;
+        _pendingSecondRectWidthFeet = CoverageSecondRectWidthFeet;
+        _pendingSecondRectOffsetXFeet = CoverageSecondRectOffsetXFeet;
+        _pendingSecondRectOffsetYFeet = CoverageSecondRectOffsetYFeet;
+        _hasPendingCombinedRoomDrag = true;
+        RefreshCoveragePlannerPreview();
+    }
+
+    public void UpdateCombinedRoomDragMove(double dxFeet, double dyFeet)
+    {
+        _pendingSecondRectOffsetXFeet = Math.Clamp(_pendingSecondRectOffsetXFeet + dxFeet, 0.0, CoverageMaxRoomSideFeet);
+        _pendingSecondRectOffsetYFeet = Math.Clamp(_pendingSecondRectOffsetYFeet + dyFeet, 0.0, CoverageMaxRoomSideFeet);
+        RefreshCoveragePlannerPreview();
+    }
+
+    public void UpdateCombinedRoomDragResize(double dxFeet, double dyFeet)
+    {
+        _pendingSecondRectLengthFeet = Math.Clamp(_pendingSecondRectLengthFeet + dxFeet, 0.1, CoverageMaxRoomSideFeet);
+        _pendingSecondRectWidthFeet = Math.Clamp(_pendingSecondRectWidthFeet + dyFeet, 0.1, CoverageMaxRoomSideFeet);
+        RefreshCoveragePlannerPreview();
+    }
+
+    /// <summary>
+    /// The pointer is released; the values stay pending until FinalizeCombinedRoomDrag.
+    /// </summary>
+    public void EndCombinedRoomDrag() => SetCombinedRoomPointerActive(false);
+
+    /// <summary>
+    /// Library order: sheet stock first, then solid wood, each sorted by base name and thickness.
+    /// </summary>
+    private static int CompareMaterialRows(MaterialOptionRow a, MaterialOptionRow b)
+    {
+        int c = IsSolidWoodLibraryMaterial(a).CompareTo(IsSolidWoodLibraryMaterial(b));
+        return c != 0 ? c : QuareTro.Services.MaterialListSort.Compare(a.DisplayName, a.ThicknessInches, b.DisplayName, b.ThicknessInches);
+    }
+
+    /// <summary>
+    /// Inserts the row at its sorted place and subscribes it so its edits are saved.
+    /// </summary>
+    private void InsertMaterialRow(MaterialOptionRow row)
+    {
+        int index = 0;
+        while (index < MaterialLibrary.Count && CompareMaterialRows(MaterialLibrary[index], row) <= 0)
+            index++;
+        MaterialLibrary.Insert(index, row);
+        row.PropertyChanged -= OnMaterialOptionPropertyChanged;
+        row.PropertyChanged += OnMaterialOptionPropertyChanged;
+    }
+
+    /// <summary>
+    /// Moves an edited row to its sorted place. Move keeps the same row object, so a grid editing
+    /// it keeps its edit.
+    /// </summary>
+    private void PlaceMaterialInSortedTab(MaterialOptionRow row)
+    {
+        int from = MaterialLibrary.IndexOf(row);
+        if (from < 0)
+            return;
+        int to = MaterialLibrary.Where((m, i) => i != from && CompareMaterialRows(m, row) <= 0).Count();
+        if (to != from)
+            MaterialLibrary.Move(from, to);
+    }
+
+    /// <summary>
+    /// A 4/4 solid-stock row: 1" thick, 0.125" kerf, no sheet size. The 8/4 price of the seed
+    /// table is given for the species that list one; the library holds the 4/4 row only.
+    /// </summary>
+    private static MaterialOptionRow SolidRow(string name, string category, double costPerBdFt, double? cost8 = null) =>
+        CreateSolidMaterialOption(name, category, costPerBdFt);
 }

@@ -247,7 +247,7 @@ namespace QuareTro.Wpf.ViewModels
                 // The unrotated match is tried first. A square part therefore always counts as
                 // Normal, even if the packer turned it.
                 var idx = dims.FindIndex(d =>
-                    Nearly(d.Width, placed.Width) && Nearly(d.Height, placed.Height));
+                    NearlyEqual(d.Width, placed.Width) && NearlyEqual(d.Height, placed.Height));
                 if (idx >= 0)
                 {
                     normal++;
@@ -256,7 +256,7 @@ namespace QuareTro.Wpf.ViewModels
                 }
 
                 idx = dims.FindIndex(d =>
-                    Nearly(d.Width, placed.Height) && Nearly(d.Height, placed.Width));
+                    NearlyEqual(d.Width, placed.Height) && NearlyEqual(d.Height, placed.Width));
                 if (idx >= 0)
                 {
                     rotated++;
@@ -273,10 +273,10 @@ namespace QuareTro.Wpf.ViewModels
         }
 
         /// <summary>
-        /// An Unspecified workflow is treated as the rip-first shop workflow.
+        /// A SmartAuto workflow is treated as the rip-first shop workflow.
         /// </summary>
         private static SheetCutWorkflow EffectiveSheetCutWorkflow(SheetCutWorkflow w) =>
-            w == SheetCutWorkflow.Unspecified
+            w == SheetCutWorkflow.SmartAuto
                 ? SheetCutWorkflow.RipFirstThenCrosscutShop
                 : w;
 
@@ -347,7 +347,7 @@ namespace QuareTro.Wpf.ViewModels
         {
             try
             {
-                ValidateMaterialAssignments(requireMaterial: true);
+                ValidateMaterialAssignments(solidRun: true);
                 var partsFull = BuildPartsFromGrid();
                 if (partsFull.Count == 0)
                 {
@@ -478,7 +478,7 @@ namespace QuareTro.Wpf.ViewModels
                 YieldLabel = "Yield: -";
                 MaterialCostLabel = "Material est: -";
                 StatusMessage = "Solid optimization failed: " + ex.Message;
-                ShowOptimizationBlockedDialog(ex, isSolidWood: true);
+                ShowOptimizationBlockedDialog(ex, solidRun: true);
                 _lastSolidOptimizationResult = null;
                 RefreshLayoutTabSheetOutcomeLabels();
             }

@@ -17,7 +17,7 @@ namespace QuareTro.Wpf.ViewModels
     public partial class MainViewModel : ObservableObject
     {
         /// <summary>
-        /// Copies the source settings with the ProductionLine strategy and forces the three safety
+        /// Copies the source settings with the GuillotineOnly strategy and forces the three safety
         /// flags on. Any field added to CutStrategyConfig must be copied here too or it drops back
         /// to its default.
         /// </summary>
@@ -25,7 +25,7 @@ namespace QuareTro.Wpf.ViewModels
         {
             return new CutStrategyConfig
             {
-                Strategy = CuttingStrategy.ProductionLine,
+                Strategy = CuttingStrategy.GuillotineOnly,
                 Priority = source.Priority,
                 KerfWidth = source.KerfWidth,
                 EdgeTrim = source.EdgeTrim,
@@ -68,7 +68,7 @@ namespace QuareTro.Wpf.ViewModels
         {
             return new CutStrategyConfig
             {
-                Strategy = CuttingStrategy.ProductionLineRipFirst,
+                Strategy = CuttingStrategy.RipFirstThenCrosscut,
                 Priority = strictSource.Priority,
                 KerfWidth = strictSource.KerfWidth,
                 EdgeTrim = strictSource.EdgeTrim,
@@ -121,9 +121,8 @@ namespace QuareTro.Wpf.ViewModels
                     SheetHeight,
                     EffectiveSheetKerf,
                     EdgeTrim,
-                    compareStrategies: false,
-                    allowPartRotation: AllowRotation,
-                    strategyConfig: strategyConfig);
+                    allowRotation: AllowRotation,
+                    config: strategyConfig);
             }
 
             // The merged result always uses uniform trims built from EdgeTrim, whatever per-edge
@@ -149,9 +148,8 @@ namespace QuareTro.Wpf.ViewModels
                     SheetHeight,
                     EffectiveSheetKerf,
                     EdgeTrim,
-                    compareStrategies: false,
-                    allowPartRotation: AllowRotation,
-                    strategyConfig: strategyConfig);
+                    allowRotation: AllowRotation,
+                    config: strategyConfig);
 
                 merged.Sheets.AddRange(groupResult.Sheets);
                 merged.UnplacedParts.AddRange(groupResult.UnplacedParts);

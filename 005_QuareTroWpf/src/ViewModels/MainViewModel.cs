@@ -1,12 +1,14 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
+using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using QuareTro.Models;
+using QuareTro.Wpf.Services;
 using WpfClipboard = System.Windows.Clipboard;
 
 namespace QuareTro.Wpf.ViewModels;
@@ -64,6 +66,22 @@ public partial class MainViewModel : ObservableObject
     private double _pendingSecondRectOffsetYFeet;
     private List<string>? _partsGridColumnKeys;
     private Dictionary<string, double>? _partsGridColumnWidths;
+    private double _slidingSawKerfInches = Sheet.DefaultKerf;
+    private string _slidingSawNotes = DefaultSlidingSawNotes;
+    private DimensionDisplayMode _previousDimensionDisplayMode;
+    private QuareTro.Core.SolidPanelGlueUpPlanner.SolidPanelGlueUpPlan _solidPanelGlueUpPlan = new();
+    private bool _firstSuccessCheckpointShown;
+
+    /// <summary>
+    /// The collections are never replaced, so bindings attach once; edit their contents instead.
+    /// </summary>
+    public ObservableCollection<PartRow> Parts { get; } = new();
+    public ObservableCollection<MaterialOptionRow> MaterialLibrary { get; } = new();
+    public ObservableCollection<SheetLayoutViewModel> LayoutSheets { get; } = new();
+    public ObservableCollection<SheetPairRowViewModel> LayoutSheetRows { get; } = new();
+    public ObservableCollection<SolidBracketLayoutViewModel> SolidBracketLayouts { get; } = new();
+    public ObservableCollection<CoverageFloorPieceViewModel> CoverageFloorPieces { get; } = new();
+    public ObservableCollection<RouterBit> RouterBits { get; } = new();
 
     /// <summary>
     /// Floor preview bounds: pieces drawn, grid cells visited, and the smallest piece size in
@@ -154,6 +172,12 @@ public partial class MainViewModel : ObservableObject
         _ => "Imperial (1/16\")"
     };
 
+    /// <summary>Formats a length in inches in the current display units.</summary>
+    public string FormatDimension(double inches) => DimensionFormatter.Format(inches, DimensionDisplayMode);
+
+    private string FormatSheetPartCutSizeLabel(double width, double height) =>
+        $"{FormatDimension(width)} x {FormatDimension(height)}";
+
     public string WorkingUnitSuffix => UseMetricDisplay ? "mm" : "in";
     public string CoverageMaterialLengthLabel => "Material Length (" + WorkingUnitSuffix + ")";
     public string CoverageMaterialWidthLabel => "Material Width (" + WorkingUnitSuffix + ")";
@@ -187,10 +211,10 @@ public partial class MainViewModel : ObservableObject
     /// All four values come from one helper that returns length, width and both offsets together.
     /// That keeps Rect B's size and position consistent during a drag.
     /// </summary>
-    public double DragRectBLengthFeet => GetSecondaryRectFeet().LengthFt;
-    public double DragRectBWidthFeet => GetSecondaryRectFeet().WidthFt;
-    public double DragRectBOffsetXFeet => GetSecondaryRectFeet().OffsetXFt;
-    public double DragRectBOffsetYFeet => GetSecondaryRectFeet().OffsetYFt;
+    public double DragRectBLengthFeet => GetSecondaryRectFeet().Length;
+    public double DragRectBWidthFeet => GetSecondaryRectFeet().Width;
+    public double DragRectBOffsetXFeet => GetSecondaryRectFeet().OffsetX;
+    public double DragRectBOffsetYFeet => GetSecondaryRectFeet().OffsetY;
 
     public string CombinedRoomDragStatus => HasPendingCombinedRoomDrag
         ? "Preview-only edit active. Click 'Finalize (Apply to Fields)' to save Rect B size/offset values."
