@@ -59,6 +59,8 @@ public class LayoutFaultTests
     [InlineData(CuttingStrategy.SmartAuto, false, "24.82x11.97 24.5x11.82 45.88x58.8 12.09x22.58 14.09x6.9 41.46x4.13")]
     [InlineData(CuttingStrategy.SmartAuto, false, "19.87x14.99 30.63x17.25 19.82x30.04 41.5x65.13 13.89x73.97 32.79x37.94 7.17x73.93 19.89x28.24 37.38x38.98 13.75x67.94 23.28x19.3 19.69x41.84")]
     [InlineData(CuttingStrategy.RipFirstThenCrosscut, false, "18.89x22.08 4.44x11.37 16.95x14.33 6.78x70.45 24.29x25.92 27.73x51.63 20.96x14.99 32.79x34.27 22.99x45.31 41.87x7.1 5.82x77.45 29.05x76.96 4.31x10.35 30.32x14.82 2.35x59.04 16.81x6.63")]
+    // MaxRects keeps the kerf left of and above each placed part.
+    [InlineData(CuttingStrategy.CncNesting, true, "10.51x3.76 2.78x77.29 41.43x19.84 32.69x59.25 7.59x30.29 8.4x69.44 11.18x58.04 22.55x61.71 38.7x22.36 5.86x5.6 30.54x14.76 40.41x71.68 3.49x58.93 15.88x74.5 30.65x20.18 24.62x52.87")]
     public void PackersKeepPartsApart(CuttingStrategy strategy, bool disableGaps, string sizes)
     {
         var parts = Parts(sizes);

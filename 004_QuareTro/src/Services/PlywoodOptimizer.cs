@@ -990,9 +990,9 @@ namespace QuareTro.Services
                         // In non-guillotine mode up to four maximal pieces can be made: left,
                         // right, above and below the part. They may overlap each other, and
                         // PruneDominated removes the contained ones later.
-                        if (p.X > f.X + geomTol) toAdd.Add(new Rect(f.X, f.Y, p.X - f.X, f.Height));
+                        if (p.X - kerf > f.X + geomTol) toAdd.Add(new Rect(f.X, f.Y, p.X - kerf - f.X, f.Height));
                         if (p.X + wNeeded < f.X + f.Width - geomTol) toAdd.Add(new Rect(p.X + wNeeded, f.Y, f.X + f.Width - (p.X + wNeeded), f.Height));
-                        if (p.Y > f.Y + geomTol) toAdd.Add(new Rect(f.X, f.Y, f.Width, p.Y - f.Y));
+                        if (p.Y - kerf > f.Y + geomTol) toAdd.Add(new Rect(f.X, f.Y, f.Width, p.Y - kerf - f.Y));
                         if (p.Y + hNeeded < f.Y + f.Height - geomTol) toAdd.Add(new Rect(f.X, p.Y + hNeeded, f.Width, f.Y + f.Height - (p.Y + hNeeded)));
                     }
 
