@@ -1,7 +1,7 @@
 using System.Windows;
-using QuareTro.Builder.Services.Licensing;
+using QuareTro.Wpf.Services.Licensing;
 
-namespace QuareTro.Builder.Views;
+namespace QuareTro.Wpf.Views;
 
 public partial class ActivationWindow : Window
 {
@@ -13,7 +13,7 @@ public partial class ActivationWindow : Window
     /// </summary>
     private bool _closingForAppQuit;
 
-    public ActivationWindow(bool mandatoryGate = false)
+    public ActivationWindow(bool mandatoryGate = false, bool showFreeTrialButton = true)
     {
         _mandatoryGate = mandatoryGate;
         InitializeComponent();
@@ -31,7 +31,7 @@ public partial class ActivationWindow : Window
             // Topmost is only needed to bring the window up at launch. It is cleared once loaded
             // so it does not cover other windows afterwards.
             Loaded += (_, _) => Topmost = false;
-            IntroTextBlock.Text = "Your QuareTro Builder trial has ended. Enter your license key from your purchase email, or Quit to exit.";
+            IntroTextBlock.Text = "Your trial has ended. Enter your license key from your purchase email, or Quit to exit.";
         }
         else
         {
@@ -45,6 +45,11 @@ public partial class ActivationWindow : Window
             ActivateButton.IsEnabled = false;
             IntroTextBlock.Text = _license.GetStatusUiText();
         }
+
+        // Going on with the trial is offered only while the trial still allows launch on an
+        // unlicensed copy.
+        if (showFreeTrialButton && !_license.IsLicensed && _license.CanLaunch())
+            FreeTrialButton.Visibility = Visibility.Visible;
 
         ErrorTextBlock.Text = string.Empty;
         ErrorTextBlock.Visibility = Visibility.Collapsed;
@@ -101,6 +106,12 @@ public partial class ActivationWindow : Window
             KeyTextBox.IsEnabled = true;
             ActivateButton.IsEnabled = true;
         }
+    }
+
+    private void FreeTrial_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
+        Close();
     }
 
     private void Secondary_Click(object sender, RoutedEventArgs e)
