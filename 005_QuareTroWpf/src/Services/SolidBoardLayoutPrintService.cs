@@ -45,7 +45,7 @@ public static class SolidBoardLayoutPrintService
         IReadOnlyList<MainViewModel.SolidBracketLayoutViewModel> brackets,
         string header,
         string meta,
-        Window owner)
+        Window? owner)
     {
         // With no brackets that have boards there is nothing to show, so no window opens.
         var pages = BuildPages(brackets);
@@ -53,11 +53,24 @@ public static class SolidBoardLayoutPrintService
             return;
 
         var doc = CreateFixedDocument(pages, header, meta);
+        ShowPreviewWindow(
+            doc,
+            DocumentTitle,
+            "Landscape · outline parts (saves ink) · numbered list under the boards · several boards per page when they fit",
+            owner);
+    }
+
+    /// <summary>
+    /// Opens a non-modal preview window with Print… and Close over a viewer of the document. Shared
+    /// with <see cref="SheetLayoutPrintService"/>.
+    /// </summary>
+    internal static void ShowPreviewWindow(FixedDocument doc, string documentTitle, string hintText, Window? owner)
+    {
         var viewer = new DocumentViewer { Document = doc };
 
         var hint = new TextBlock
         {
-            Text = "Landscape · outline parts (saves ink) · numbered list under the boards · several boards per page when they fit",
+            Text = hintText,
             Foreground = new SolidColorBrush(Color.FromRgb(0x45, 0x5A, 0x64)),
             FontSize = 11,
             TextWrapping = TextWrapping.Wrap,
@@ -81,7 +94,7 @@ public static class SolidBoardLayoutPrintService
 
         var win = new Window
         {
-            Title = $"Print Preview — {DocumentTitle}",
+            Title = $"Print Preview — {documentTitle}",
             Width = 980,
             Height = 720,
             Content = panel
@@ -90,12 +103,12 @@ public static class SolidBoardLayoutPrintService
 
         // Printing reuses the document already shown in the viewer, so what prints matches the
         // preview.
-        printBtn.Click += (_, _) => TryPrint(doc, win);
+        printBtn.Click += (_, _) => TryPrint(doc, win, documentTitle);
         closeBtn.Click += (_, _) => win.Close();
         win.Show();
     }
 
-    public static void TryPrint(FixedDocument doc, Window owner)
+    public static void TryPrint(FixedDocument doc, Window owner, string documentTitle = DocumentTitle)
     {
         try
         {
@@ -107,13 +120,13 @@ public static class SolidBoardLayoutPrintService
             if (dlg.PrintTicket is not null)
                 dlg.PrintTicket.PageOrientation = System.Printing.PageOrientation.Landscape;
 
-            dlg.PrintDocument(doc.DocumentPaginator, DocumentTitle);
+            dlg.PrintDocument(doc.DocumentPaginator, documentTitle);
         }
         catch (Exception ex)
         {
             // Any failure from the dialog or the driver is reported to the user instead of
             // escaping the click handler.
-            MessageBox.Show(owner, $"Print failed: {ex.Message}", DocumentTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(owner, $"Print failed: {ex.Message}", documentTitle, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -123,6 +136,22 @@ public static class SolidBoardLayoutPrintService
         string meta)
     {
         var doc = new FixedDocument();
+        foreach (var page in pages)
+        {
+            var header_resource = BuildPageHeader(page, header, meta);
+            var body = BuildBoardPageBody(page.Boards, page.DiagramScale);
+            AddLandscapePage(doc, header_resource, body);
+        }
+
+        return doc;
+    }
+
+    /// <summary>
+    /// Adds one landscape Letter page: the header on top and the body in the height left below it,
+    /// inside the page margins.
+    /// </summary>
+    internal static void AddLandscapePage(FixedDocument doc, FrameworkElement header, FrameworkElement body)
+    {
         double pageW = InToPx(PageWidthInches);
         double pageH = InToPx(PageHeightInches);
         double margin = InToPx(MarginInches);
@@ -131,41 +160,34 @@ public static class SolidBoardLayoutPrintService
         double innerW = pageW - margin * 2;
         double innerH = pageH - margin * 2;
 
-        foreach (var page in pages)
+        var fixedPage = new FixedPage
         {
-            var fixedPage = new FixedPage
-            {
-                Width = pageW,
-                Height = pageH,
-                Background = Brushes.White
-            };
+            Width = pageW,
+            Height = pageH,
+            Background = Brushes.White
+        };
 
-            var shell = new Grid
-            {
-                Width = innerW,
-                Height = innerH,
-                Margin = new Thickness(margin)
-            };
-            // Row 0 sizes to the header and row 1 takes whatever height is left for the boards and
-            // part lists.
-            shell.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            shell.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+        var shell = new Grid
+        {
+            Width = innerW,
+            Height = innerH,
+            Margin = new Thickness(margin)
+        };
+        // Row 0 sizes to the header and row 1 takes whatever height is left for the boards and
+        // part lists.
+        shell.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        shell.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-            var header_resource = BuildPageHeader(page, header, meta);
-            Grid.SetRow(header_resource, 0);
-            shell.Children.Add(header_resource);
+        Grid.SetRow(header, 0);
+        shell.Children.Add(header);
 
-            var body = BuildBoardPageBody(page.Boards, page.DiagramScale);
-            Grid.SetRow(body, 1);
-            shell.Children.Add(body);
+        Grid.SetRow(body, 1);
+        shell.Children.Add(body);
 
-            fixedPage.Children.Add(shell);
-            var content = new PageContent();
-            ((System.Windows.Markup.IAddChild)content).AddChild(fixedPage);
-            doc.Pages.Add(content);
-        }
-
-        return doc;
+        fixedPage.Children.Add(shell);
+        var content = new PageContent();
+        ((System.Windows.Markup.IAddChild)content).AddChild(fixedPage);
+        doc.Pages.Add(content);
     }
 
     /// <summary>Packs several boards per landscape page; the part lists share the bottom of the page.</summary>
@@ -209,14 +231,7 @@ public static class SolidBoardLayoutPrintService
                 }
 
                 var chunk = remaining.Skip(i).Take(boardsPerPage).ToList();
-                double chunkListH = EstimateCombinedListHeight(chunk) + InToPx(PartListGapInches);
-                // The rows get at least 1.4 inches even when the part lists would use up the area,
-                // so a single board with a long list is still drawn.
-                double rowsSpace = Math.Max(InToPx(1.4), boardAreaH - chunkListH);
-                // Each board's share of the height, after its label and row gap. Every diagram on
-                // the page is drawn at this one scale.
-                double diagramMaxH = (rowsSpace - boardsPerPage * (BoardLabelHeightPx + BoardRowGapPx)) / Math.Max(1, boardsPerPage);
-                double diagramScale = ComputeBoardScale(first.SourceBoardLengthInches, first.SourceBoardWidthInches, innerW, diagramMaxH);
+                double diagramScale = ComputePageDiagramScale(chunk);
                 pages.Add(new SolidBoardPrintPage
                 {
                     Bracket = bracket,
@@ -230,6 +245,26 @@ public static class SolidBoardLayoutPrintService
         }
 
         return pages;
+    }
+
+    /// <summary>
+    /// The one scale for every diagram on a page of these boards, sized by the first board, after
+    /// the header reserve and the boards' part lists.
+    /// </summary>
+    internal static double ComputePageDiagramScale(IReadOnlyList<MainViewModel.SolidBoardLayoutViewModel> chunk)
+    {
+        double innerW = InToPx(PageWidthInches - MarginInches * 2);
+        double innerH = InToPx(PageHeightInches - MarginInches * 2);
+        double boardAreaH = Math.Max(InToPx(2.0), innerH - InToPx(HeaderReserveInches));
+        int boardsPerPage = chunk.Count;
+        double chunkListH = EstimateCombinedListHeight(chunk) + InToPx(PartListGapInches);
+        // The rows get at least 1.4 inches even when the part lists would use up the area,
+        // so a single board with a long list is still drawn.
+        double rowsSpace = Math.Max(InToPx(1.4), boardAreaH - chunkListH);
+        // Each board's share of the height, after its label and row gap. Every diagram on
+        // the page is drawn at this one scale.
+        double diagramMaxH = (rowsSpace - boardsPerPage * (BoardLabelHeightPx + BoardRowGapPx)) / Math.Max(1, boardsPerPage);
+        return ComputeBoardScale(chunk[0].SourceBoardLengthInches, chunk[0].SourceBoardWidthInches, innerW, diagramMaxH);
     }
 
     /// <summary>
@@ -294,6 +329,26 @@ public static class SolidBoardLayoutPrintService
 
     private static FrameworkElement BuildPageHeader(SolidBoardPrintPage page, string header, string meta)
     {
+        // Page range text, e.g. boards 4–6 of 9. A single-board page shows that board's own label
+        // instead.
+        int last = page.BoardStartNumber + page.Boards.Count - 1;
+        string boardRange = page.Boards.Count == 1
+            ? page.Boards[0].Label
+            : $"{page.Bracket.Name}  ·  boards {page.BoardStartNumber}–{last} of {page.BracketBoardCount}";
+        // The first page of a split bracket says "continued next page" and the later pages say
+        // "continued", the last page included.
+        if (page.Boards.Count < page.BracketBoardCount)
+            boardRange += page.BoardStartNumber == 1 ? "  ·  continued next page" : "  ·  continued";
+
+        return BuildHeaderLines(header, meta, $"{boardRange}  ·  {FormatBracketDetail(page.Bracket, page.Boards[0])}");
+    }
+
+    /// <summary>
+    /// The job header and meta lines (left out when blank), then the bold line that says what the
+    /// page holds.
+    /// </summary>
+    internal static FrameworkElement BuildHeaderLines(string header, string meta, string detail)
+    {
         var stack = new StackPanel();
         if (!string.IsNullOrWhiteSpace(header))
         {
@@ -318,20 +373,9 @@ public static class SolidBoardLayoutPrintService
             });
         }
 
-        // Page range text, e.g. boards 4–6 of 9. A single-board page shows that board's own label
-        // instead.
-        int last = page.BoardStartNumber + page.Boards.Count - 1;
-        string boardRange = page.Boards.Count == 1
-            ? page.Boards[0].Label
-            : $"{page.Bracket.Name}  ·  boards {page.BoardStartNumber}–{last} of {page.BracketBoardCount}";
-        // The first page of a split bracket says "continued next page" and the later pages say
-        // "continued", the last page included.
-        if (page.Boards.Count < page.BracketBoardCount)
-            boardRange += page.BoardStartNumber == 1 ? "  ·  continued next page" : "  ·  continued";
-
         stack.Children.Add(new TextBlock
         {
-            Text = $"{boardRange}  ·  {FormatBracketDetail(page.Bracket, page.Boards[0])}",
+            Text = detail,
             FontSize = 10.5,
             FontWeight = FontWeights.SemiBold,
             TextWrapping = TextWrapping.Wrap,
@@ -341,7 +385,7 @@ public static class SolidBoardLayoutPrintService
         return stack;
     }
 
-    private static Grid BuildBoardPageBody(
+    internal static Grid BuildBoardPageBody(
         IReadOnlyList<MainViewModel.SolidBoardLayoutViewModel> boards,
         double scale)
     {
@@ -566,7 +610,7 @@ public static class SolidBoardLayoutPrintService
         return host;
     }
 
-    private static double InToPx(double inches) => inches * Dpi;
+    internal static double InToPx(double inches) => inches * Dpi;
 
     private sealed class SolidBoardPrintPage
     {
