@@ -7,7 +7,7 @@ internal static class QuareTroPackUris
     /// The three commas stand for the empty authority that the pack scheme requires; the assembly
     /// name before ";component/" must match the built assembly or resources fail to resolve.
     /// </summary>
-    private const string Base = "pack://application:,,,/QuareTro.Wpf;component/";
+    internal const string Base = "pack://application:,,,/QuareTro.Wpf;component/";
 
     public const string OptimizeIcon = Base + "Assets/Icons/OptimizeIcon.png";
     public const string QuareTroLogo = Base + "Assets/Icons/QuareTro.png";

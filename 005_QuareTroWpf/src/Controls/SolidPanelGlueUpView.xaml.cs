@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using QuareTro.Core.SolidPanelGlueUpPlanner;
+using static QuareTro.Core.SolidPanelGlueUpPlanner;
 using MessageBox = System.Windows.MessageBox;
 
 namespace QuareTro.Wpf.Controls;
