@@ -51,6 +51,36 @@ public class LayoutFaultTests
             allowRotation: allowRotation, config: config!, inHouseSheets: inHouse!);
     }
 
+    /// <summary>No config (the plain race), then each strategy through a config.</summary>
+    public static TheoryData<CuttingStrategy?> Strategies() =>
+        new(Enum.GetValues<CuttingStrategy>().Select(s => (CuttingStrategy?)s).Prepend(null));
+
+    [Theory]
+    [MemberData(nameof(Strategies))]
+    public void EveryStrategyKeepsAMixedJobCuttable(CuttingStrategy? strategy)
+    {
+        var parts = Parts("23.5x30 23.5x30 15x30 35x40 10x10 20x50 11x52 30x5 6x70 4x11");
+        parts[2].HasVisibleGrain = true;
+        var inHouse = new List<Sheet> { new Sheet { CustomWidth = 30, CustomHeight = 60 } };
+
+        var r = Optimize(parts, strategy, inHouse: inHouse);
+
+        Assert.Equal(parts.Count, r.Sheets.Sum(s => s.PlacedParts.Count) + r.UnplacedParts.Count);
+        AssertCuttable(r, parts, allowRotation: true);
+    }
+
+    [Fact]
+    public void CrosscutFirstTurnsOffcutsAndPartsWithTheSheet()
+    {
+        var parts = Parts("25x20 25x20 35x40 15x30");
+        var r = Optimize(parts, CuttingStrategy.CrosscutFirstThenRip, allowRotation: false,
+            inHouse: new List<Sheet> { new Sheet { CustomWidth = 30, CustomHeight = 60 } });
+
+        Assert.Empty(r.UnplacedParts);
+        Assert.Equal(2, r.Sheets.Single(s => s.IsInHouse).PlacedParts.Count);
+        AssertCuttable(r, parts, allowRotation: false);
+    }
+
     [Theory]
     // A shelf grown by a taller later part must push its bottom strip down.
     [InlineData(CuttingStrategy.SmartAuto, true, "35x40 20x50 11x52 30x5")]

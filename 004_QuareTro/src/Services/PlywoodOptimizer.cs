@@ -2146,22 +2146,21 @@ namespace QuareTro.Services
                     r.StrategyName = "Rip first, then crosscut (columns)";
                     break;
                 case CuttingStrategy.CrosscutFirstThenRip:
-                    // Mirror the sheet and trims, pack rows, then mirror back.
+                    // Mirror the sheet, trims, in-house stock and parts, pack rows, then mirror back.
                     var sw2 = trim.ForSwappedSheetDimensions();
-                    r = OptimizeShelf(toPlace, sh, sw, kerf, sw2, config.AllowPartRotation, inHouseSheets,
+                    foreach (var part in toPlace)
+                        (part.Width, part.Height) = (part.Height, part.Width);
+                    r = OptimizeShelf(toPlace, sh, sw, kerf, sw2, config.AllowPartRotation,
+                        inHouseSheets?.Select(s => new Sheet { CustomWidth = s.CustomHeight, CustomHeight = s.CustomWidth, MaterialSpecies = s.MaterialSpecies }).ToList(),
                         config.MinimizeGaps, config);
                     foreach (var sheet in r.Sheets)
+                        (sheet.CustomWidth, sheet.CustomHeight) = (sheet.CustomHeight, sheet.CustomWidth);
+                    foreach (var part in toPlace)
                     {
-                        foreach (var part in sheet.PlacedParts)
-                        {
-                            double tx = part.X, ty = part.Y, tw = part.Width, th = part.Height;
-                            // Each placed part is mirrored across the diagonal. X and Y swap,
-                            // width and height swap, and Rotated flips. The sheet size and trims
-                            // are then restored to the real orientation.
-                            part.X = ty; part.Y = tx;
-                            part.Width = th; part.Height = tw;
-                            part.Rotated = !part.Rotated;
-                        }
+                        // Each part is mirrored back across the diagonal. X and Y swap and width
+                        // and height swap; Rotated already tells whether the part was turned. The
+                        // sheet size and trims are then restored to the real orientation.
+                        (part.X, part.Y, part.Width, part.Height) = (part.Y, part.X, part.Height, part.Width);
                     }
                     r.SheetWidth = sw;
                     r.SheetHeight = sh;
