@@ -30,7 +30,7 @@ public static class SheetLayoutPrintService
         {
             var sheet = sheets[i];
             var board = ToPrintBoard(sheet, $"Sheet {i + 1} of {sheets.Count}");
-            var details = new List<string> { board.Label, $"{board.SourceBoardLengthInches:0.###}\" x {board.SourceBoardWidthInches:0.###}\"" };
+            var details = new List<string> { board.Label };
             if (!string.IsNullOrWhiteSpace(sheet.MaterialSpecies))
                 details.Add(sheet.MaterialSpecies);
             if (!string.IsNullOrWhiteSpace(sheet.DetailLine))
