@@ -96,4 +96,16 @@ public class LayoutFaultTests
         var parts = Parts(sizes);
         AssertCuttable(Optimize(parts, strategy, allowRotation: false, disableGaps: disableGaps), parts, allowRotation: false);
     }
+
+    [Fact]
+    public void SolidLumberChoosesTheBoardWidthWithTheEdgeTrims()
+    {
+        var leg = new Part { Id = "Leg", Width = 1.75, Height = 28, MaterialSpecies = "Walnut" };
+
+        var r = SolidLumberOptimizer.OptimizeLinear(new List<Part> { leg }, Kerf,
+            requirements: new SolidLumberOptimizer.StockRequirements { ExtraWidth = 0.25, EdgeTrim = 0.125 });
+
+        Assert.Empty(r.UnplacedParts);
+        Assert.Equal(3, Assert.Single(r.Brackets).Width);
+    }
 }

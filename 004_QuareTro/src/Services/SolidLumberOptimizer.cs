@@ -105,20 +105,20 @@ namespace QuareTro.Services
 
                 if (!placedAnything)
                 {
-                    // The new board's width is the bracket for the largest remaining part, e.g. a
-                    // 5.2" part with 0.25" extra needs 5.45", which rounds up to 6" when no
-                    // preferred width fits.
+                    // The new board's width is the bracket for the largest remaining part and both
+                    // edge trims, e.g. a 5.2" part with 0.25" extra and 0.125" edge trim needs
+                    // 5.7", which rounds up to 6" when no preferred width fits.
                     var largest = unplaced[0];
-                    double requiredWidth = largest.Width + extraW;
+                    double requiredWidth = largest.Width + extraW + 2.0 * Math.Max(0, edgeTrim);
                     double targetStockWidth = ResolveBracketWidth(requiredWidth, preferredWidths);
 
                     var newBoard = new ActiveBoard(targetStockWidth, boardLength,
                         boardStartTrim, boardEndTrim, edgeTrim);
                     activeBoards.Add(newBoard);
 
-                    // If even an empty board cannot take the part (it is longer than the board or
-                    // wider than the usable width after edge trim), the part is reported unplaced
-                    // and the empty board dropped so the loop still advances.
+                    // If even an empty board cannot take the part (it is longer than the board), the
+                    // part is reported unplaced and the empty board dropped so the loop still
+                    // advances.
                     if (!TryPackPartsOntoBoard(newBoard, unplaced, kerf, extraW, extraL,
                             crosscutGap, preferredWidths))
                     {
@@ -163,8 +163,9 @@ namespace QuareTro.Services
             // the board as it is when the list is built.
             double remainingLength = board.MaxLengthX - board.CurX;
 
+            // The width the edge trims take off the board counts with the extra width.
             var candidates = unplaced
-                .Where(p => PartBelongsOnStock(p, board.StockWidth, extraW, preferredWidths))
+                .Where(p => PartBelongsOnStock(p, board.StockWidth, extraW + board.StockWidth - board.UsableWidth, preferredWidths))
                 .OrderByDescending(p => p.Height + extraL <= remainingLength ? 1 : 0)
                 .ThenByDescending(p => p.Width * p.Height)
                 .ToList();
