@@ -108,4 +108,21 @@ public class LayoutFaultTests
         Assert.Empty(r.UnplacedParts);
         Assert.Equal(3, Assert.Single(r.Brackets).Width);
     }
+
+    [Fact]
+    public void WoodCutV2TooLongPartStartsNoNewRow()
+    {
+        var parts = new List<WoodCutOptimizerV2.CutPart>
+        {
+            new() { PartName = "A", Width = 2, Length = 50 },
+            new() { PartName = "TooLong", Width = 1, Length = 97 },
+            new() { PartName = "C", Width = 2, Length = 40 }
+        };
+        var boards = new List<WoodCutOptimizerV2.StockBoard> { new() { Width = 4, Length = 96 }, new() { Width = 4, Length = 96 } };
+
+        var output = new WoodCutOptimizerV2(Kerf).OptimizeCuts(parts, boards);
+
+        Assert.Equal(2, Assert.Single(output.Layouts).Placements.Count);
+        Assert.Equal("TooLong", Assert.Single(output.UnplacedParts).PartName);
+    }
 }

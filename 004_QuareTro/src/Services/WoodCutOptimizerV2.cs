@@ -124,15 +124,14 @@ namespace QuareTro.Services
 
                     // A part that does not fit at the end of the current row starts a new row
                     // below it, offset by the tallest part in the row plus one kerf. A part that
-                    // fits neither way is skipped here and stays for a later board.
-                    if (y + bandHeight + _sawKerf + part.Width <= stock.Width)
+                    // fits neither way, or is longer than the board, is skipped here and stays
+                    // for a later board.
+                    if (part.Length <= stock.Length && y + bandHeight + _sawKerf + part.Width <= stock.Width)
                     {
                         y += bandHeight + _sawKerf;
                         x = 0;
                         bandHeight = 0;
 
-                        // After a new row starts, a part longer than the usable board length still
-                        // fails this check and is left for a later board.
                         if (x + part.Length <= stock.Length && y + part.Width <= stock.Width)
                         {
                             layout.Placements.Add(new PartPlacement { Part = part, X = x, Y = y });
