@@ -1,3 +1,4 @@
+using System.Globalization;
 using QuareTro.Models;
 using QuareTro.Services;
 
@@ -12,7 +13,7 @@ public class LayoutFaultTests
     private static List<Part> Parts(string sizes) => sizes.Split(' ').Select((s, i) =>
     {
         var wh = s.Split('x');
-        return new Part { Id = "p" + i, Width = double.Parse(wh[0]), Height = double.Parse(wh[1]) };
+        return new Part { Id = "p" + i, Width = double.Parse(wh[0], CultureInfo.InvariantCulture), Height = double.Parse(wh[1], CultureInfo.InvariantCulture) };
     }).ToList();
 
     /// <summary>
