@@ -335,15 +335,7 @@ public partial class MainViewModel : ObservableObject
             var message = new StringBuilder();
             message.AppendLine($"{ShortSheetWorkflowCaption(workflow)}: {result.Sheets.Count} sheet(s), {placed} part(s) placed, yield {result.Yield:P1}.");
             message.AppendLine($"Orientation: {normal} as entered, {rotated} rotated" + (unknown > 0 ? $", {unknown} unmatched." : "."));
-            if (result.UnplacedParts.Count > 0)
-            {
-                message.AppendLine();
-                message.AppendLine("Unplaced:");
-                foreach (var part in result.UnplacedParts.Take(12))
-                    message.AppendLine($"- {part.Id} ({part.Width:0.###} x {part.Height:0.###})");
-                if (result.UnplacedParts.Count > 12)
-                    message.AppendLine("...");
-            }
+            AppendUnplacedParts(message, result.UnplacedParts);
 
             StatusMessage = message.ToString();
             _lastOptimizationResult = result;

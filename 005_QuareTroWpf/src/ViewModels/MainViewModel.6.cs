@@ -443,20 +443,7 @@ namespace QuareTro.Wpf.ViewModels
                     message.AppendLine($"Normalized {partsNormalizedCount} part(s) to solid orientation (narrow edge used as board width).");
                 }
 
-                if (result.UnplacedParts.Count > 0)
-                {
-                    message.AppendLine();
-                    message.AppendLine("Unplaced:");
-                    foreach (var part in result.UnplacedParts.Take(12))
-                    {
-                        message.AppendLine($"- {part.Id} ({part.Width:0.###} x {part.Height:0.###})");
-                    }
-
-                    if (result.UnplacedParts.Count > 12)
-                    {
-                        message.AppendLine("...");
-                    }
-                }
+                AppendUnplacedParts(message, result.UnplacedParts);
 
                 StatusMessage = message.ToString();
                 BuildSolidBoardLayouts(result);
@@ -663,6 +650,27 @@ namespace QuareTro.Wpf.ViewModels
             }
 
             return chosen;
+        }
+
+        /// <summary>
+        /// Lists the first twelve unplaced parts under an "Unplaced:" heading; nothing when all were placed.
+        /// </summary>
+        private static void AppendUnplacedParts(StringBuilder message, List<Part> unplaced)
+        {
+            if (unplaced.Count == 0)
+                return;
+
+            message.AppendLine();
+            message.AppendLine("Unplaced:");
+            foreach (var part in unplaced.Take(12))
+            {
+                message.AppendLine($"- {part.Id} ({part.Width:0.###} x {part.Height:0.###})");
+            }
+
+            if (unplaced.Count > 12)
+            {
+                message.AppendLine("...");
+            }
         }
     }
 }
