@@ -246,18 +246,19 @@ public partial class MainViewModel
     }
 
     /// <summary>
-    /// Rebuilds the Layout tab rows: sheets side by side in pairs, or one per row when stacked.
+    /// Rebuilds the Layout tab rows: three sheets side by side, or one per row when stacked.
     /// </summary>
     private void UpdateLayoutTabSummary()
     {
         LayoutSheetRows.Clear();
-        var perRow = LayoutSheetPairsHorizontal ? 2 : 1;
+        var perRow = LayoutSheetPairsHorizontal ? 3 : 1;
         for (var i = 0; i < LayoutSheets.Count; i += perRow)
         {
             LayoutSheetRows.Add(new SheetPairRowViewModel
             {
                 Left = LayoutSheets[i],
-                Right = perRow > 1 && i + 1 < LayoutSheets.Count ? LayoutSheets[i + 1] : null
+                Right = perRow > 1 && i + 1 < LayoutSheets.Count ? LayoutSheets[i + 1] : null,
+                Third = perRow > 2 && i + 2 < LayoutSheets.Count ? LayoutSheets[i + 2] : null
             });
         }
     }
