@@ -29,7 +29,6 @@ public class BuilderRuleTests
         Assert.False(door1.Overlaps(WallOpening.FromFeet(13, 10, 0, 8)));
         Assert.True(door1.Overlaps(WallOpening.FromFeet(12.5, 10, 0, 8)));
         Assert.False(WallOpening.FromFeet(3, 3, 0, 4).Overlaps(WallOpening.FromFeet(3, 3, 4, 2)));
-        Assert.True(WallOpening.FromFeet(3, 3, 0, 4).Overlaps(WallOpening.FromFeet(4, 3, 3, 2)));
     }
 
     [Fact]

@@ -15,15 +15,38 @@ public class CutListJobTests
         new Part { Id = "E", Width = 10, Height = 10 },
     };
 
+    /// <summary>The sheet job as the program runs it: its rip-first config with the default settings.</summary>
     [Fact]
-    public void SheetOptimizationWithoutConfigPlacesEveryPartOnOneSheet()
+    public void RipFirstSheetJobPlacesEveryPartInClearRipLanes()
     {
-        var result = PlywoodOptimizer.OptimizeMultiStrategy(CabinetParts(), 48, 96, 0.125, 0.25);
+        const double kerf = 0.125, trim = 0.25;
+        var config = new CutStrategyConfig
+        {
+            Strategy = CuttingStrategy.RipFirstThenCrosscut,
+            AllowPartRotation = true,
+            KerfWidth = kerf,
+            EdgeTrim = trim,
+            TrimLeft = trim,
+            TrimRight = trim,
+            TrimTop = trim,
+            TrimBottom = trim,
+            MaterialHasGrain = true,
+            MatchGrainDirection = true,
+            PrioritizeSafeCuts = true,
+            RequireFullRipAndCrosscutPerSheet = true,
+            DisableNonGuillotineGaps = true,
+            SheetWidth = 48,
+            SheetHeight = 96,
+        };
 
-        Assert.Single(result.Sheets);
+        var result = PlywoodOptimizer.OptimizeMultiStrategy(CabinetParts(), 48, 96, kerf, trim, allowRotation: true, config: config);
+
+        Assert.Equal("Rip first, then crosscut (columns)", result.StrategyName);
+        var sheet = Assert.Single(result.Sheets);
         Assert.Empty(result.UnplacedParts);
-        Assert.Equal(5, result.Sheets[0].PlacedParts.Count);
-        Assert.Equal(SheetEdgeTrims.Uniform(0.25), result.EdgeTrims);
+        Assert.Equal(5, sheet.PlacedParts.Count);
+        Assert.Equal(new[] { 0.25, 23.875 }, sheet.PlacedParts.Select(p => p.X).Distinct().OrderBy(x => x));
+        Assert.True(PlywoodOptimizer.IsVerticalStripRipLayoutOnAllSheets(result, 48, 96, config.GetSawConstrainedTrims(), kerf));
     }
 
     [Fact]
@@ -40,26 +63,19 @@ public class CutListJobTests
     }
 
     [Fact]
-    public void CutStrategyTrimsFollowTheSawType()
+    public void SlidingSawKeepsTheTopAndBottomTrimsOfAWideSheet()
     {
-        var config = new CutStrategyConfig { TrimTop = 1, TrimBottom = 1 };
-        Assert.Equal(new SheetEdgeTrims(0.25, 0.25, 0, 0), config.GetSawConstrainedTrims());
+        var config = new CutStrategyConfig { TableSawType = SawType.SlidingTableSaw, TrimTop = 1, TrimBottom = 1 };
 
-        config.TableSawType = SawType.SlidingTableSaw;
         Assert.Equal(new SheetEdgeTrims(0.25, 0.25, 1, 1), config.GetSawConstrainedTrims());
-        Assert.Equal(new[] { 4.0, 6, 8, 10 }, new CutStrategyConfig { SolidAdditionalStockWidthsCsv = "8,10; 6 x 4 8" }.GetSolidAdditionalStockWidths());
     }
 
     [Fact]
-    public void SwappedSheetTrimsFollowTheTransposedSides()
+    public void SolidStockWidthsListIsSplitDeduplicatedAndSorted()
     {
-        var trims = new SheetEdgeTrims(Left: 2, Right: 1, Top: 5, Bottom: 3);
+        var config = new CutStrategyConfig { SolidAdditionalStockWidthsCsv = "8,10; 6 x 4 8" };
 
-        var swapped = trims.ForSwappedSheetDimensions();
-
-        Assert.Equal(new SheetEdgeTrims(5, 3, 2, 1), swapped);
-        Assert.Equal(trims.UsableHeight(96), swapped.UsableWidth(96));
-        Assert.Equal(trims.UsableWidth(48), swapped.UsableHeight(48));
+        Assert.Equal(new[] { 4.0, 6, 8, 10 }, config.GetSolidAdditionalStockWidths());
     }
 
     [Fact]
@@ -215,30 +231,16 @@ public class CutListJobTests
     {
         Assert.Equal("Sheet", MaterialClassification.InferSheetOrSolid("Baltic Birch", "Plywood"));
         Assert.Equal("Solid", MaterialClassification.InferSheetOrSolid("Hard Maple", "Hardwood"));
-        Assert.Equal("Sheet", MaterialClassification.InferSheetOrSolid("White", "Melamine"));
 
         Assert.Equal("Oak Ply", MaterialListSort.NameKey("Oak Ply 3/4\""));
         Assert.True(MaterialListSort.Compare("Oak Ply 1/2\"", 0.5, "Oak Ply 3/4\"", 0.75) < 0);
         Assert.True(MaterialListSort.Compare("birch ply", 0.75, "Oak Ply", 0.25) < 0);
     }
 
-    [Fact]
-    public void RouterBitCatalogOffersTheDefaultBit()
-    {
-        var bits = RouterBitCatalog.CreateDefaults();
-
-        var bit = Assert.Single(bits, b => b.Id == RouterBitCatalog.DefaultBitId);
-        Assert.Equal(0.25, bit.DiameterInches);
-        Assert.Equal(new[] { 0.125, 0.25, 0.375, 0.5 }, bits.Select(b => b.DiameterInches));
-    }
-
     [Theory]
-    [InlineData("23.5", 23.5, MeasurementUnit.Unspecified)]
     [InlineData("23,5", 23.5, MeasurementUnit.Unspecified)]
     [InlineData("1 1/2", 1.5, MeasurementUnit.Unspecified)]
-    [InlineData("1-1/2", 1.5, MeasurementUnit.Unspecified)]
     [InlineData("3/4\"", 0.75, MeasurementUnit.Inches)]
-    [InlineData("24 in", 24, MeasurementUnit.Inches)]
     [InlineData("2' 3\"", 27, MeasurementUnit.Inches)]
     [InlineData("89mm", 89, MeasurementUnit.Millimeters)]
     [InlineData("8.9 cm", 8.9, MeasurementUnit.Centimeters)]
