@@ -170,25 +170,8 @@ public partial class MainViewModel : ObservableObject
                     // Part height runs along the board and part width across it.
                     var along = xAlongLength ? p.X : p.Y;
                     var across = xAlongLength ? p.Y : p.X;
-                    boardVm.Parts.Add(new PartLayoutViewModel
-                    {
-                        Id = p.Id,
-                        PrintIndex = index++,
-                        X = along * s,
-                        Y = across * s,
-                        Width = p.Height * s,
-                        Height = p.Width * s,
-                        PrintX = along,
-                        PrintY = across,
-                        PrintWidth = p.Height,
-                        PrintHeight = p.Width,
-                        SourceWidthInches = p.Width,
-                        SourceHeightInches = p.Height,
-                        DisplaySizeLabel = FormatSheetPartCutSizeLabel(p.Width, p.Height),
-                        DatumCoordinateLabel = $"@ {FormatDimension(along)}",
-                        HasVisibleGrain = true,
-                        GrainAlongX = true
-                    });
+                    boardVm.Parts.Add(CreatePartLayout(p, index++, along, across, p.Height, p.Width,
+                        $"@ {FormatDimension(along)}", hasVisibleGrain: true, grainAlongX: true));
                 }
 
                 boardVm.CutListSummary = $"{boardVm.Parts.Count} part(s): "

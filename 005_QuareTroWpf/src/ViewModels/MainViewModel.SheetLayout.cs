@@ -184,25 +184,9 @@ public partial class MainViewModel
                 var y = swap ? p.X : p.Y;
                 var w = swap ? p.Height : p.Width;
                 var h = swap ? p.Width : p.Height;
-                vm.Parts.Add(new PartLayoutViewModel
-                {
-                    Id = p.Id,
-                    PrintIndex = index++,
-                    X = x * s,
-                    Y = y * s,
-                    Width = w * s,
-                    Height = h * s,
-                    PrintX = x,
-                    PrintY = y,
-                    PrintWidth = w,
-                    PrintHeight = h,
-                    SourceWidthInches = p.Width,
-                    SourceHeightInches = p.Height,
-                    DisplaySizeLabel = FormatSheetPartCutSizeLabel(p.Width, p.Height),
-                    DatumCoordinateLabel = $"@ {FormatDimension(x - trims.Left)}, {FormatDimension(y - trims.Top)}",
-                    HasVisibleGrain = p.HasVisibleGrain,
-                    GrainAlongX = (p.GrainDirection == "Horizontal") != swap
-                });
+                vm.Parts.Add(CreatePartLayout(p, index++, x, y, w, h,
+                    $"@ {FormatDimension(x - trims.Left)}, {FormatDimension(y - trims.Top)}",
+                    p.HasVisibleGrain, (p.GrainDirection == "Horizontal") != swap));
             }
 
             if (!isCnc)
@@ -243,6 +227,35 @@ public partial class MainViewModel
                      + $"kerf {FormatDimension(kerf)} · yield {result.Yield:P1}"
                      + (result.UnplacedParts.Count > 0 ? $" · {result.UnplacedParts.Count} unplaced" : string.Empty);
         UpdateLayoutTabSummary();
+    }
+
+    /// <summary>
+    /// One drawn part: x, y, w and h are inches on the drawn stock, scaled for the screen and kept
+    /// as they are for printing. The size label shows the part as entered.
+    /// </summary>
+    private PartLayoutViewModel CreatePartLayout(Part p, int printIndex, double x, double y, double w, double h,
+        string datumCoordinateLabel, bool hasVisibleGrain, bool grainAlongX)
+    {
+        const double s = LayoutPixelsPerInch;
+        return new PartLayoutViewModel
+        {
+            Id = p.Id,
+            PrintIndex = printIndex,
+            X = x * s,
+            Y = y * s,
+            Width = w * s,
+            Height = h * s,
+            PrintX = x,
+            PrintY = y,
+            PrintWidth = w,
+            PrintHeight = h,
+            SourceWidthInches = p.Width,
+            SourceHeightInches = p.Height,
+            DisplaySizeLabel = FormatSheetPartCutSizeLabel(p.Width, p.Height),
+            DatumCoordinateLabel = datumCoordinateLabel,
+            HasVisibleGrain = hasVisibleGrain,
+            GrainAlongX = grainAlongX
+        };
     }
 
     /// <summary>
