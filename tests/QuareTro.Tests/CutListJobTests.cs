@@ -135,7 +135,9 @@ public class CutListJobTests
         Assert.Equal(2, plan.GlueUpBlanks.Count);
         Assert.Equal(new[] { 0, 30.125, 60.25 }, plan.GlueUpBlanks[0].Panels.Select(p => p.StartAlongStick));
         Assert.True(plan.GlueUpBlanks[1].NeedsLengthJoint);
-        Assert.Equal(5, plan.TotalBoards);
+        // The 110" panel's two rips each take two 96" boards joined end to end.
+        Assert.Equal(4, plan.GlueUpBlanks[1].RawBoardsToPurchase);
+        Assert.Equal(7, plan.TotalBoards);
         Assert.Equal(3, SolidPanelGlueUpPlanner.ComputePanelsPerBlank(95.5, 30, 0.125, false));
     }
 

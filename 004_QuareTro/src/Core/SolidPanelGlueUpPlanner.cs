@@ -276,7 +276,11 @@ namespace QuareTro.Core
                         BlankLength = effectiveStick,
                         BlankWidth = first.PanelWidthOnBlank,
                         NeedsLengthJoint = first.NeedsLengthJoint,
-                        RawBoardsToPurchase = first.RipCount,
+                        // A length-jointed strip is glued up from boards joined end to end, so each
+                        // rip takes as many boards as the panel length needs usable sticks.
+                        RawBoardsToPurchase = first.RipCount * (first.NeedsLengthJoint
+                            ? (int)Math.Ceiling(first.PanelLengthOnBlank / effectiveStick)
+                            : 1),
                         Panels = panelsOnBlank
                     });
                 }
