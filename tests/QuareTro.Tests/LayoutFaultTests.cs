@@ -111,6 +111,23 @@ public class LayoutFaultTests
     }
 
     [Fact]
+    public void SolidLumberOnGivenStockTooLongPartStartsNoNewRow()
+    {
+        var parts = new List<Part>
+        {
+            new() { Id = "A", Width = 2, Height = 50 },
+            new() { Id = "TooLong", Width = 1, Height = 97 },
+            new() { Id = "C", Width = 2, Height = 40 },
+        };
+
+        var r = SolidLumberOptimizer.OptimizeLinear(parts, Kerf,
+            stock: new List<SolidLumberOptimizer.StockBoard> { new() { Width = 4, Length = 96, Qty = 1 } });
+
+        Assert.Equal(new[] { 0, 50.125 }, r.Brackets.Single().Boards.Single().PlacedParts.Select(p => p.X));
+        Assert.Equal("TooLong", Assert.Single(r.UnplacedParts).Id);
+    }
+
+    [Fact]
     public void WoodCutV2TooLongPartStartsNoNewRow()
     {
         var parts = new List<WoodCutOptimizerV2.CutPart>

@@ -208,9 +208,11 @@ namespace QuareTro.Services
             }
 
             // The next row starts one kerf beyond the widest part in this row, e.g. a row 3.5"
-            // wide starting at 0 opens the next row at 3.625" with a 0.125" kerf.
+            // wide starting at 0 opens the next row at 3.625" with a 0.125" kerf. A part too long
+            // for an empty row opens none, so the current row keeps its remaining length.
             double nextRowY = board.CurrentRowY + board.CurrentRowHeight + kerf;
-            if (nextRowY + p.Width + extraW <= board.UsableWidth)
+            if (board.BoardStartTrim + p.Height + extraL <= board.MaxLengthX
+                && nextRowY + p.Width + extraW <= board.UsableWidth)
             {
                 board.CurrentRowY = nextRowY;
                 board.CurX = board.BoardStartTrim;
@@ -335,7 +337,7 @@ namespace QuareTro.Services
                             rowMaxH = Math.Max(rowMaxH, p.Width);
                             unplaced.Remove(p);
                         }
-                        else if ((curY + rowMaxH + kerf + p.Width) <= stock.Width)
+                        else if (p.Height <= stock.Length && (curY + rowMaxH + kerf + p.Width) <= stock.Width)
                         {
                             curY += rowMaxH + kerf;
                             curX = 0; rowMaxH = 0;
@@ -386,7 +388,7 @@ namespace QuareTro.Services
                         unplaced.Remove(p);
                         cutMade = true;
                     }
-                    else if ((curY + rowMaxH + kerf + p.Width + extraW) <= widthDim)
+                    else if ((boardStartTrim + p.Height + extraL) <= maxCut && (curY + rowMaxH + kerf + p.Width + extraW) <= widthDim)
                     {
                         curY += rowMaxH + kerf;
                         curX = boardStartTrim;
@@ -443,7 +445,7 @@ namespace QuareTro.Services
                             rowMaxH = Math.Max(rowMaxH, p.Width + extraW);
                             unplaced.Remove(p);
                         }
-                        else if ((curY + rowMaxH + kerf + p.Width + extraW) <= usableW(stock))
+                        else if ((boardStartTrim + p.Height + extraL) <= maxCut && (curY + rowMaxH + kerf + p.Width + extraW) <= usableW(stock))
                         {
                             curY += rowMaxH + kerf;
                             curX = boardStartTrim;
