@@ -1157,7 +1157,7 @@ namespace QuareTro.Services
                 if (fitsNormal && fitsRot)
                 {
                     // Alignment: Match part aspect with available area aspect
-                    bool sheetLandscape = sw > sh;
+                    bool sheetLandscape = sw - x > sh - y;
                     bool partLandscape = nw > nh;
 
                     if (sheetLandscape == partLandscape)
@@ -1596,7 +1596,7 @@ namespace QuareTro.Services
                         continue;
 
                     double ripBetween = left_p.X + left_p.Width;
-                    double ripLeftEdge = right_p.X;
+                    double ripLeftEdge = right_p.X - kerf;
 
                     // Rip can follow the left part's right edge or the right part's left edge.
                     bool ripFromLeftPart = IsClearVerticalRipInSpan(
