@@ -165,6 +165,7 @@ public static class WallPanelLayout
         // courses, the last 12 in tall.
         var courseCount = (int)Math.Ceiling(wallCrossIn / panelAlongY);
         var placements = new List<PanelPlacement>();
+        var allPlacements = new List<PanelPlacement>();
         var baseSheetCount = 0;
         var solidStrips = new HashSet<(int A, int B)>();
 
@@ -209,6 +210,7 @@ public static class WallPanelLayout
                         {
                             TrackPlacement(
                                 placements,
+                                allPlacements,
                                 new PanelPlacement(runStart + slideOffset, slicePrimary, stub, stripThickness, true),
                                 ref baseSheetCount);
                             slideOffset += stub;
@@ -222,6 +224,7 @@ public static class WallPanelLayout
 
                         TrackPlacement(
                             placements,
+                            allPlacements,
                             new PanelPlacement(
                                 runStart + slideOffset,
                                 slicePrimary,
@@ -243,7 +246,7 @@ public static class WallPanelLayout
         if (baseSheetCount == 0 && openings.Count > 0)
             return Empty("No panel area left — openings cover the entire wall face.");
 
-        var stockCount = PanelStockCounter.CountSheets(placements, input.Stock, input.Direction);
+        var stockCount = PanelStockCounter.CountSheets(allPlacements, input.Stock, input.Direction);
         var multiplier = 1.0 + Math.Max(0, wastePercent) / 100.0;
         // Rounded up so any fraction of a sheet counts, e.g. 23 sheets at 10% waste gives
         // ceil(25.3) = 26.
@@ -375,12 +378,14 @@ public static class WallPanelLayout
 
     private static void TrackPlacement(
         List<PanelPlacement> placements,
+        List<PanelPlacement> allPlacements,
         PanelPlacement placement,
         ref int baseSheetCount)
     {
         baseSheetCount++;
-        // The count keeps growing after 800 pieces, but only the first 800 placements are stored,
-        // which bounds memory on large walls.
+        // Every piece goes to the stock count, but only the first 800 placements are stored in
+        // the result for the diagram.
+        allPlacements.Add(placement);
         if (placements.Count < 800)
             placements.Add(placement);
     }
