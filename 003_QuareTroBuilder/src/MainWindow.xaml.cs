@@ -29,7 +29,7 @@ public partial class MainWindow : System.Windows.Window
     private readonly JobDetails _job = new();
     /// <summary>
     /// These per-tab cached lines feed BuildActiveTabReport. The "—" placeholders are what prints
-    /// if a tab's refresh has never reached its success path.
+    /// if a tab's last refresh did not reach its success path.
     /// </summary>
     private string _garageViewDetails = "—";
     private string _garageSheetLine = "Sheets: —";
@@ -324,8 +324,9 @@ public partial class MainWindow : System.Windows.Window
     private void MainTabs_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // SelectionChanged is wired in XAML, so it can fire during InitializeComponent before the
-        // other controls and the job record are ready.
-        if (!IsLoaded)
+        // other controls and the job record are ready. A combo box's SelectionChanged bubbles up
+        // here too, and is not a tab change.
+        if (!IsLoaded || e.OriginalSource != MainTabs)
         {
             return;
         }
@@ -366,6 +367,12 @@ public partial class MainWindow : System.Windows.Window
         {
             return;
         }
+
+        // Until this run reaches its success path, a print shows no result, not the last valid one.
+        _shedViewDetails = "—";
+        _shedSheetLine = "Sheets: —";
+        _shedOrderLine = string.Empty;
+        ShedJobDetails.ViewDetailLines = _shedViewDetails;
 
         // TryParse also rejects negative values, so a negative dimension or waste gets the same
         // "enter numeric" message.
@@ -574,6 +581,12 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
+        // Same reset as RefreshShedLayout.
+        _roofViewDetails = "—";
+        _roofSheetLine = "Sheets: —";
+        _roofOrderLine = string.Empty;
+        RoofJobDetails.ViewDetailLines = _roofViewDetails;
+
         if (!TryParse(RoofLengthBox.Text, out var lengthFt) ||
             !TryParse(RoofWidthBox.Text, out var widthFt) ||
             !TryParse(RoofWasteBox.Text, out var wastePercent))
@@ -689,6 +702,12 @@ public partial class MainWindow : System.Windows.Window
         {
             return;
         }
+
+        // Same reset as RefreshShedLayout.
+        _deckViewDetails = "—";
+        _deckBoardLine = "Boards: —";
+        _deckOrderLine = string.Empty;
+        DeckJobDetails.ViewDetailLines = _deckViewDetails;
 
         // The face width must parse together with the size and waste, because it drives the board
         // count and not just the label.
@@ -814,6 +833,12 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
+        // Same reset as RefreshShedLayout.
+        _floorViewDetails = "—";
+        _floorSheetLine = "Sheets: —";
+        _floorOrderLine = string.Empty;
+        FloorJobDetails.ViewDetailLines = _floorViewDetails;
+
         if (!TryParse(FloorLengthBox.Text, out var lengthFt) ||
             !TryParse(FloorWidthBox.Text, out var widthFt) ||
             !TryParse(FloorWasteBox.Text, out var wastePercent))
@@ -886,6 +911,12 @@ public partial class MainWindow : System.Windows.Window
         {
             return;
         }
+
+        // Same reset as RefreshShedLayout.
+        _garageViewDetails = "—";
+        _garageSheetLine = "Sheets: —";
+        _garageOrderLine = string.Empty;
+        GarageJobDetails.ViewDetailLines = _garageViewDetails;
 
         var includeGable = GarageGableCheck.IsChecked == true;
         RoofPitch? roofPitch = includeGable
