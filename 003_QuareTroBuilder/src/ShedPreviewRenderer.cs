@@ -210,10 +210,10 @@ public static class ShedPreviewRenderer
     {
         double wallHPx = wallHeightIn * scale;
         double ridgePx = ridgeIn * scale;
-        // For a mono-slope eaveY equals peakY, and the high end is drawn above it at eaveY −
-        // ridgePx, so pad is measured from the low eave.
+        // Both styles put the eave ridgePx below the top: a gable's peak, or a mono-slope's high
+        // end, which is drawn at eaveY − ridgePx.
         double peakY = sectionTop + ElevationTopPad;
-        double eaveY = peakY + (roofStyle == ShedRoofStyle.Gable ? ridgePx : 0);
+        double eaveY = peakY + ridgePx;
         double floorY = eaveY + wallHPx;
         // The returned height runs from sectionTop to the bottom dimension gutter, and callers add
         // it to sectionTop for the canvas size.
