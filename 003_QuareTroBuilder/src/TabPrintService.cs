@@ -80,7 +80,8 @@ public static class TabPrintService
         try
         {
             using var server = new System.Printing.LocalPrintServer();
-            foreach (var queue in server.GetPrintQueues())
+            using var queues = server.GetPrintQueues();
+            foreach (var queue in queues)
             {
                 var name = queue.Name;
                 if (name.Contains("PDF", StringComparison.OrdinalIgnoreCase)
@@ -89,6 +90,8 @@ public static class TabPrintService
                     dialog.PrintQueue = queue;
                     return true;
                 }
+
+                queue.Dispose();
             }
         }
         catch
@@ -509,6 +512,15 @@ public static class TabPrintService
         catch
         {
             return null;
+        }
+        finally
+        {
+            // The parent lays the live element out again at its on-screen size and place.
+            if (VisualTreeHelper.GetParent(element) is UIElement parent)
+            {
+                parent.InvalidateMeasure();
+                parent.InvalidateArrange();
+            }
         }
     }
 }
