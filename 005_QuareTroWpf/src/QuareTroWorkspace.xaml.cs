@@ -42,12 +42,17 @@ public partial class QuareTroWorkspace
     /// </summary>
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
-        ViewModel.PropertyChanged += (_, args) =>
-        {
-            if (args.PropertyName != nameof(MainViewModel.IsOptimizationWorkRunning))
-                return;
-            Mouse.OverrideCursor = ViewModel.IsOptimizationWorkRunning ? Cursors.Wait : null;
-        };
+        // Loaded fires again each time the workspace is re-added to the tree, so the handler is
+        // removed first and never attached twice.
+        ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+        ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+    }
+
+    private void ViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs args)
+    {
+        if (args.PropertyName != nameof(MainViewModel.IsOptimizationWorkRunning))
+            return;
+        Mouse.OverrideCursor = ViewModel.IsOptimizationWorkRunning ? Cursors.Wait : null;
     }
 
     /// <summary>
@@ -319,6 +324,21 @@ public partial class QuareTroWorkspace
         }
 
         _partsGridWidthHooksAttached = true;
+    }
+
+    /// <summary>
+    /// The property descriptor holds its handlers strongly, so they are taken off while the grid is
+    /// out of the tree and attached again on its next Loaded.
+    /// </summary>
+    private void PartsDataGrid_Unloaded(object sender, RoutedEventArgs e)
+    {
+        foreach (var col in GetKeyedUserPartsColumns().Values)
+        {
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn))
+                .RemoveValueChanged(col, PartsGridColumnWidth_ValueChanged);
+        }
+
+        _partsGridWidthHooksAttached = false;
     }
 
     private void PartsGridColumnWidth_ValueChanged(object? sender, EventArgs e)

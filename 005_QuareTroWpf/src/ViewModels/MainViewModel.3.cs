@@ -388,6 +388,7 @@ public partial class MainViewModel : ObservableObject
             return;
         // The filter is cleared so the scope summary and Apply cover every newly loaded row.
         MaterialNameFilter = string.Empty;
+        var countBefore = Parts.Count;
         foreach (var p in parts)
         {
             // Rows with a non-positive quantity or size are dropped silently.
@@ -402,8 +403,9 @@ public partial class MainViewModel : ObservableObject
                 Material = p.Material ?? string.Empty
             });
         }
-        StatusMessage = parts.Count > 0
-            ? $"Loaded {parts.Count} sheet part(s) from kitchen project."
+        var added = Parts.Count - countBefore;
+        StatusMessage = added > 0
+            ? $"Loaded {added} sheet part(s) from kitchen project."
             : "No sheet parts in kitchen project.";
         ImportStatusLevel = 0;
         ImportStatusBannerText = string.Empty;

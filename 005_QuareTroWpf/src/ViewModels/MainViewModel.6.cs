@@ -486,7 +486,7 @@ namespace QuareTro.Wpf.ViewModels
             // species[0] is therefore the primary species that is used when only one species is
             // kept.
             var species = parts
-                .GroupBy(GetSpeciesKey)
+                .GroupBy(GetSpeciesKey, StringComparer.OrdinalIgnoreCase)
                 .OrderByDescending(g => g.Count())
                 .ThenBy(g => g.Key, StringComparer.OrdinalIgnoreCase)
                 .ToList();

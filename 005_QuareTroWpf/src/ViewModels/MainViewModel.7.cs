@@ -742,7 +742,15 @@ namespace QuareTro.Wpf.ViewModels
             if (dialog.ShowDialog() != true) return;
 
             var text = isSolid ? BuildSolidReport(result) : BuildSheetReport(result);
-            File.WriteAllText(dialog.FileName, text);
+            try
+            {
+                File.WriteAllText(dialog.FileName, text);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, dialogTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             MessageBox.Show($"{dialogTitle} saved:\n{dialog.FileName}", dialogTitle, MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }

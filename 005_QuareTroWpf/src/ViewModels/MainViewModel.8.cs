@@ -268,7 +268,7 @@ public partial class MainViewModel : ObservableObject
                 }
 
                 sb.AppendLine($"  Layout ({bracket.BoardLength:0.###}\" long x {bracket.Width:0.###}\" wide):");
-                AppendAsciiBoxDrawing(sb, rects, bracket.BoardLength, bracket.Width, "  ");
+                AppendAsciiBoxDrawing(sb, rects, bracket.BoardLength, bracket.Width, "  ", axesSwapped: true);
                 sb.AppendLine();
                 boardIdx++;
             }
@@ -369,7 +369,7 @@ public partial class MainViewModel : ObservableObject
             sb.AppendLine($"Layout ({drawWidth:0.###}\" x {drawHeight:0.###}\") — outer frame is full sheet; parts show # and cut size where space allows:");
             sb.AppendLine("(Monospace print: diagram width tuned for ~US Letter; use print scale % for larger detail.)");
             sb.AppendLine($"Guide lines: {longLaneNote}; {crossLaneNote}.");
-            AppendAsciiBoxDrawing(sb, placementListRects, drawWidth, drawHeight);
+            AppendAsciiBoxDrawing(sb, placementListRects, drawWidth, drawHeight, axesSwapped: applyPortraitDisplayAxisSwap);
             sb.AppendLine();
         }
 
@@ -381,7 +381,8 @@ public partial class MainViewModel : ObservableObject
         IReadOnlyList<AsciiBoxRect> rects,
         double sheetW,
         double sheetH,
-        string indent = "")
+        string indent = "",
+        bool axesSwapped = false)
     {
         if (sheetW <= 0 || sheetH <= 0)
         {
@@ -471,7 +472,8 @@ public partial class MainViewModel : ObservableObject
             var innerH = r1 - r0 - 1;
 
             var cutLabel = (r.CutSizeLabel ?? string.Empty).Trim();
-            var dimOnly = $"{r.Width:0.##}x{r.Height:0.##}";
+            // The short label keeps the part's own width x height, as the cut label does.
+            var dimOnly = axesSwapped ? $"{r.Height:0.##}x{r.Width:0.##}" : $"{r.Width:0.##}x{r.Height:0.##}";
             var visibleLine = string.Empty;
             if (innerH >= 3 && innerW >= 3)
             {

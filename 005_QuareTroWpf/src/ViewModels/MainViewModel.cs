@@ -138,10 +138,9 @@ public partial class MainViewModel : ObservableObject
         {
             var bit = RouterBits.FirstOrDefault(b => b.Id == SelectedRouterBitId) ?? RouterBits.FirstOrDefault();
             var bitName = bit?.Name ?? "bit";
-            // Unlike EffectiveSheetKerf, a present bit's diameter is shown as stored even when it
-            // is zero or negative. So the text can show a diameter other than the 0.25" that was
-            // actually used.
-            var diameter = bit == null ? 0.25 : bit.DiameterInches;
+            // As in EffectiveSheetKerf, a missing bit or one with zero or negative diameter shows
+            // the 0.25" that was actually used.
+            var diameter = bit != null && bit.DiameterInches > 0 ? bit.DiameterInches : 0.25;
             // The clearance is listed only when it is above a half-thousandth. Smaller values
             // would print as zero at four decimals and only add noise.
             if (RouterBitClearanceInches > 0.0005)
