@@ -211,8 +211,8 @@ public static class ShedPreviewRenderer
         double wallHPx = wallHeightIn * scale;
         double ridgePx = ridgeIn * scale;
         // Both styles put the eave ridgePx below the top: a gable's peak, or a mono-slope's high
-        // end, which is drawn at eaveY − ridgePx.
-        double peakY = sectionTop + ElevationTopPad;
+        // end, which is drawn at eaveY − ridgePx with its rise label 18 px above it.
+        double peakY = sectionTop + ElevationTopPad + (roofStyle == ShedRoofStyle.Gable ? 0 : 18);
         double eaveY = peakY + ridgePx;
         double floorY = eaveY + wallHPx;
         // The returned height runs from sectionTop to the bottom dimension gutter, and callers add
