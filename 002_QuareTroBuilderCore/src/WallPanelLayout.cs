@@ -165,7 +165,6 @@ public static class WallPanelLayout
         // courses, the last 12 in tall.
         var courseCount = (int)Math.Ceiling(wallCrossIn / panelAlongY);
         var placements = new List<PanelPlacement>();
-        var allPlacements = new List<PanelPlacement>();
         var baseSheetCount = 0;
         var solidStrips = new HashSet<(int A, int B)>();
 
@@ -210,7 +209,6 @@ public static class WallPanelLayout
                         {
                             TrackPlacement(
                                 placements,
-                                allPlacements,
                                 new PanelPlacement(runStart + slideOffset, slicePrimary, stub, stripThickness, true),
                                 ref baseSheetCount);
                             slideOffset += stub;
@@ -224,7 +222,6 @@ public static class WallPanelLayout
 
                         TrackPlacement(
                             placements,
-                            allPlacements,
                             new PanelPlacement(
                                 runStart + slideOffset,
                                 slicePrimary,
@@ -246,7 +243,7 @@ public static class WallPanelLayout
         if (baseSheetCount == 0 && openings.Count > 0)
             return Empty("No panel area left — openings cover the entire wall face.");
 
-        var stockCount = PanelStockCounter.CountSheets(allPlacements, input.Stock, input.Direction);
+        var stockCount = PanelStockCounter.CountSheets(placements, input.Stock, input.Direction);
         var multiplier = 1.0 + Math.Max(0, wastePercent) / 100.0;
         // Rounded up so any fraction of a sheet counts, e.g. 23 sheets at 10% waste gives
         // ceil(25.3) = 26.
@@ -255,7 +252,7 @@ public static class WallPanelLayout
         return new WallLayoutResult(
             wallRunIn,
             wallCrossIn,
-            placements,
+            placements.Take(BuilderInputLimits.MaxDiagramPlacements).ToList(),
             openings,
             solidStrips.Count,
             courseCount,
@@ -378,16 +375,13 @@ public static class WallPanelLayout
 
     private static void TrackPlacement(
         List<PanelPlacement> placements,
-        List<PanelPlacement> allPlacements,
         PanelPlacement placement,
         ref int baseSheetCount)
     {
         baseSheetCount++;
-        // Every piece goes to the stock count, but only the first 800 placements are stored in
-        // the result for the diagram.
-        allPlacements.Add(placement);
-        if (placements.Count < 800)
-            placements.Add(placement);
+        // Every piece is kept for the stock count; the result stores only the first 800 for the
+        // diagram.
+        placements.Add(placement);
     }
 
     internal static WallLayoutResult Empty(string message) => new(
