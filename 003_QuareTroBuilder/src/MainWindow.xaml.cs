@@ -368,11 +368,7 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
-        // Until this run reaches its success path, a print shows no result, not the last valid one.
-        _shedViewDetails = "—";
-        _shedSheetLine = "Sheets: —";
-        _shedOrderLine = string.Empty;
-        ShedJobDetails.ViewDetailLines = _shedViewDetails;
+        ClearTabReport(ref _shedViewDetails, ref _shedSheetLine, ref _shedOrderLine, ShedJobDetails);
 
         // TryParse also rejects negative values, so a negative dimension or waste gets the same
         // "enter numeric" message.
@@ -581,11 +577,7 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
-        // Same reset as RefreshShedLayout.
-        _roofViewDetails = "—";
-        _roofSheetLine = "Sheets: —";
-        _roofOrderLine = string.Empty;
-        RoofJobDetails.ViewDetailLines = _roofViewDetails;
+        ClearTabReport(ref _roofViewDetails, ref _roofSheetLine, ref _roofOrderLine, RoofJobDetails);
 
         if (!TryParse(RoofLengthBox.Text, out var lengthFt) ||
             !TryParse(RoofWidthBox.Text, out var widthFt) ||
@@ -703,11 +695,7 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
-        // Same reset as RefreshShedLayout.
-        _deckViewDetails = "—";
-        _deckBoardLine = "Boards: —";
-        _deckOrderLine = string.Empty;
-        DeckJobDetails.ViewDetailLines = _deckViewDetails;
+        ClearTabReport(ref _deckViewDetails, ref _deckBoardLine, ref _deckOrderLine, DeckJobDetails, "Boards: —");
 
         // The face width must parse together with the size and waste, because it drives the board
         // count and not just the label.
@@ -833,11 +821,7 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
-        // Same reset as RefreshShedLayout.
-        _floorViewDetails = "—";
-        _floorSheetLine = "Sheets: —";
-        _floorOrderLine = string.Empty;
-        FloorJobDetails.ViewDetailLines = _floorViewDetails;
+        ClearTabReport(ref _floorViewDetails, ref _floorSheetLine, ref _floorOrderLine, FloorJobDetails);
 
         if (!TryParse(FloorLengthBox.Text, out var lengthFt) ||
             !TryParse(FloorWidthBox.Text, out var widthFt) ||
@@ -912,11 +896,7 @@ public partial class MainWindow : System.Windows.Window
             return;
         }
 
-        // Same reset as RefreshShedLayout.
-        _garageViewDetails = "—";
-        _garageSheetLine = "Sheets: —";
-        _garageOrderLine = string.Empty;
-        GarageJobDetails.ViewDetailLines = _garageViewDetails;
+        ClearTabReport(ref _garageViewDetails, ref _garageSheetLine, ref _garageOrderLine, GarageJobDetails);
 
         var includeGable = GarageGableCheck.IsChecked == true;
         RoofPitch? roofPitch = includeGable
@@ -1515,6 +1495,23 @@ public partial class MainWindow : System.Windows.Window
             5 => ShedJobDetails,
             _ => null,
         };
+
+    /// <summary>
+    /// Run first by each tab's refresh, so until it reaches its success path a print shows no
+    /// result, not the last valid one.
+    /// </summary>
+    private static void ClearTabReport(
+        ref string viewDetails,
+        ref string countLine,
+        ref string orderLine,
+        JobDetailsSection section,
+        string emptyCountLine = "Sheets: —")
+    {
+        viewDetails = "—";
+        countLine = emptyCountLine;
+        orderLine = string.Empty;
+        section.ViewDetailLines = viewDetails;
+    }
 
     private void SyncJobDetailsUiForSelectedTab()
     {
