@@ -15,6 +15,9 @@ public partial class QuareTroWorkspace
     private bool _partsGridWidthHooksAttached;
     private bool _applyingPartsGridLayout;
 
+    private static readonly System.ComponentModel.DependencyPropertyDescriptor ColumnWidthDescriptor =
+        System.ComponentModel.DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn));
+
     public QuareTroWorkspace()
     {
         QuareTroWpfBootstrap.EnsureInitialized();
@@ -319,8 +322,7 @@ public partial class QuareTroWorkspace
 
         foreach (var col in GetKeyedUserPartsColumns().Values)
         {
-            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn))
-                .AddValueChanged(col, PartsGridColumnWidth_ValueChanged);
+            ColumnWidthDescriptor.AddValueChanged(col, PartsGridColumnWidth_ValueChanged);
         }
 
         _partsGridWidthHooksAttached = true;
@@ -334,8 +336,7 @@ public partial class QuareTroWorkspace
     {
         foreach (var col in GetKeyedUserPartsColumns().Values)
         {
-            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn))
-                .RemoveValueChanged(col, PartsGridColumnWidth_ValueChanged);
+            ColumnWidthDescriptor.RemoveValueChanged(col, PartsGridColumnWidth_ValueChanged);
         }
 
         _partsGridWidthHooksAttached = false;
