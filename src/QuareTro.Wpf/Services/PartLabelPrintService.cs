@@ -178,9 +178,7 @@ public static class PartLabelPrintService
         // Label height uses the vertical pitch; both are 1 in, so labels fill each row exactly.
         double labelH = InToPx(VerticalPitchInches);
         double left0 = InToPx(LeftMarginInches);
-        // Literal 0.5 matches TopMarginInches; changing one without the other moves labels off the
-        // stock.
-        double top0 = InToPx(0.5d);
+        double top0 = InToPx(TopMarginInches);
         double pitchX = InToPx(HorizontalPitchInches);
         double pitchY = InToPx(VerticalPitchInches);
         const int perPage = Columns * RowsPerPage;
