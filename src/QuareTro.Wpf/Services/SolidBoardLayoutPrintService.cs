@@ -138,9 +138,9 @@ public static class SolidBoardLayoutPrintService
         var doc = new FixedDocument();
         foreach (var page in pages)
         {
-            var header_resource = BuildPageHeader(page, header, meta);
+            var pageHeader = BuildPageHeader(page, header, meta);
             var body = BuildBoardPageBody(page.Boards, page.DiagramScale);
-            AddLandscapePage(doc, header_resource, body);
+            AddLandscapePage(doc, pageHeader, body);
         }
 
         return doc;
