@@ -193,12 +193,12 @@ public partial class QuareTroWorkspace
         grid.CommitEdit(DataGridEditingUnit.Cell, true);
         grid.CommitEdit(DataGridEditingUnit.Row, true);
 
-        var allColumns = grid.Columns.Where(c => c.Visibility == Visibility.Visible && !c.IsReadOnly).OrderBy(c => c.DisplayIndex).ToList();
-        if (allColumns.Count == 0)
+        var editableColumns = grid.Columns.Where(c => c.Visibility == Visibility.Visible && !c.IsReadOnly).OrderBy(c => c.DisplayIndex).ToList();
+        if (editableColumns.Count == 0)
             return false;
 
-        var currentColumn = grid.CurrentColumn ?? allColumns[0];
-        var currentCol = Math.Max(0, allColumns.IndexOf(currentColumn));
+        var currentColumn = grid.CurrentColumn ?? editableColumns[0];
+        var currentCol = Math.Max(0, editableColumns.IndexOf(currentColumn));
         var rowIndex = grid.SelectedIndex;
         if (rowIndex < 0 && grid.CurrentCell.Item is not null)
             rowIndex = grid.Items.IndexOf(grid.CurrentCell.Item);
@@ -210,7 +210,7 @@ public partial class QuareTroWorkspace
         if (forward)
         {
             nextCol++;
-            if (nextCol >= allColumns.Count)
+            if (nextCol >= editableColumns.Count)
             {
                 nextCol = 0;
                 nextRow++;
@@ -221,7 +221,7 @@ public partial class QuareTroWorkspace
             nextCol--;
             if (nextCol < 0)
             {
-                nextCol = allColumns.Count - 1;
+                nextCol = editableColumns.Count - 1;
                 nextRow--;
             }
         }
@@ -239,14 +239,14 @@ public partial class QuareTroWorkspace
                 return false;
 
             grid.SelectedIndex = nextRow;
-            grid.CurrentCell = new DataGridCellInfo(CollectionView.NewItemPlaceholder, allColumns[nextCol]);
+            grid.CurrentCell = new DataGridCellInfo(CollectionView.NewItemPlaceholder, editableColumns[nextCol]);
         }
         else
         {
             var nextItem = grid.Items[nextRow];
             grid.SelectedIndex = nextRow;
-            grid.CurrentCell = new DataGridCellInfo(nextItem, allColumns[nextCol]);
-            grid.ScrollIntoView(nextItem, allColumns[nextCol]);
+            grid.CurrentCell = new DataGridCellInfo(nextItem, editableColumns[nextCol]);
+            grid.ScrollIntoView(nextItem, editableColumns[nextCol]);
         }
 
         // Editing starts at Input priority, after the grid has applied the new current cell.
@@ -260,9 +260,9 @@ public partial class QuareTroWorkspace
 
     private void PartsDataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
     {
-        var collected = GetKeyedUserPartsColumns().OrderBy(kvp => kvp.Value.DisplayIndex).Select(kvp => kvp.Key)
+        var order = GetKeyedUserPartsColumns().OrderBy(kvp => kvp.Value.DisplayIndex).Select(kvp => kvp.Key)
             .ToList();
-        ViewModel.PersistPartsGridColumnOrder(collected);
+        ViewModel.PersistPartsGridColumnOrder(order);
     }
 
     private IReadOnlyDictionary<string, DataGridColumn> GetKeyedUserPartsColumns() =>
