@@ -19,7 +19,7 @@ namespace QuareTro.Wpf.Converters;
 /// <list type="bullet">
 ///   <item>Working inches (<c>double</c>)</item>
 ///   <item><see cref="DimensionDisplayMode"/> from
-///         <c>MainWindowViewModel.DisplayMode</c></item>
+///         <c>MainViewModel.DimensionDisplayMode</c></item>
 /// </list>
 ///
 /// Forward direction reads both bindings and emits a string.
@@ -52,7 +52,7 @@ public sealed class WorkingUnitsConverter : IMultiValueConverter
     {
         // Returning Binding.DoNothing for the mode means the
         // converter doesn't try to write back to the
-        // DisplayMode property. The inches value flows through.
+        // DimensionDisplayMode property. The inches value flows through.
         var noOp = new object[] { Binding.DoNothing, Binding.DoNothing };
         if (value is not string text || string.IsNullOrWhiteSpace(text)) return noOp;
 
