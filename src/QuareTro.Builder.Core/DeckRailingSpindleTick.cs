@@ -1,7 +1,7 @@
 namespace QuareTro.Builder.Core;
 
 /// <summary>
-/// Positional record: value equality, Deconstruct into four doubles, and generated ToString.
+/// One spindle on the railing plan, in inches, with its side's normal pointing into the deck.
 /// </summary>
 public sealed record DeckRailingSpindleTick(
     double XInches,
