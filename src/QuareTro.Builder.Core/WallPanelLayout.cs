@@ -27,7 +27,7 @@ public static class WallPanelLayout
     /// Maps a stock preset to its face size in inches, long side first; any preset not listed falls
     /// back to 96×48.
     /// </summary>
-    public static (double WidthInches, double HeightInches) StockInches(PanelStockPreset stock) =>
+    public static (double LongInches, double ShortInches) StockInches(PanelStockPreset stock) =>
         stock switch
         {
             PanelStockPreset.Size4x10 => (120, 48),
@@ -41,8 +41,8 @@ public static class WallPanelLayout
     /// </summary>
     public static double DefaultStaggerInches(PanelStockPreset stock, PanelHangDirection direction)
     {
-        var (w, h) = StockInches(stock);
-        return (direction == PanelHangDirection.Horizontal ? w : h) / 2.0;
+        var (longSide, shortSide) = StockInches(stock);
+        return (direction == PanelHangDirection.Horizontal ? longSide : shortSide) / 2.0;
     }
 
     /// <summary>
