@@ -178,14 +178,14 @@ public static class WallPanelLayout
 
             // Splits the course where an opening starts or ends, so each slice has one set of
             // solid runs along the wall.
-            foreach (var (slicePrimary, sliceEnd) in VerticalSlicesWithinBand(bandMin, bandMax, openings))
+            foreach (var (sliceStart, sliceEnd) in VerticalSlicesWithinBand(bandMin, bandMax, openings))
             {
-                var stripThickness = sliceEnd - slicePrimary;
+                var stripThickness = sliceEnd - sliceStart;
                 if (stripThickness <= 0.01)
                     continue;
 
                 foreach (var (runStart, runWidth) in SolidRunsAlongWall(
-                             wallRunIn, slicePrimary, sliceEnd, openings))
+                             wallRunIn, sliceStart, sliceEnd, openings))
                 {
                     if (runWidth <= 0.01)
                         continue;
@@ -209,7 +209,7 @@ public static class WallPanelLayout
                         {
                             TrackPlacement(
                                 placements,
-                                new PanelPlacement(runStart + slideOffset, slicePrimary, stub, stripThickness, true),
+                                new PanelPlacement(runStart + slideOffset, sliceStart, stub, stripThickness, true),
                                 ref baseSheetCount);
                             slideOffset += stub;
                         }
@@ -224,7 +224,7 @@ public static class WallPanelLayout
                             placements,
                             new PanelPlacement(
                                 runStart + slideOffset,
-                                slicePrimary,
+                                sliceStart,
                                 pieceWidth,
                                 stripThickness,
                                 isTrimmed),
