@@ -171,14 +171,13 @@ public static class WallPanelLayout
         for (var courseIdx = 0; courseIdx < courseCount; courseIdx++)
         {
             var bandBottom = courseIdx * panelAlongY;
-            var bandMin = bandBottom;
             // Caps the band at the wall top so the last course only covers what is left of the
             // wall height.
             var bandMax = bandBottom + Math.Min(panelAlongY, wallCrossIn - bandBottom);
 
             // Splits the course where an opening starts or ends, so each slice has one set of
             // solid runs along the wall.
-            foreach (var (sliceStart, sliceEnd) in VerticalSlicesWithinBand(bandMin, bandMax, openings))
+            foreach (var (sliceStart, sliceEnd) in VerticalSlicesWithinBand(bandBottom, bandMax, openings))
             {
                 var stripThickness = sliceEnd - sliceStart;
                 if (stripThickness <= 0.01)
