@@ -295,7 +295,7 @@ public static class WallPanelLayout
         IReadOnlyList<WallOpening> openings)
     {
         // The sorted set removes duplicate break heights, so no zero-height slices are produced.
-        var breaks = new SortedSet<double>(Comparer<double>.Create((a, b) => a.CompareTo(b)))
+        var breaks = new SortedSet<double>
         {
             bandMin,
             bandMax
