@@ -549,8 +549,7 @@ namespace QuareTro.Services
             List<Part> toPlace,
             string materialFilter = null)
         {
-            double geomTol2 = 0.015625,
-                x = trim.Left, y = trim.Top, colW = 0;
+            double x = trim.Left, y = trim.Top, colW = 0;
             var currentCol = new List<Part>();
 
             var eligible = BuildMaterialIndexList(toPlace, materialFilter);
@@ -587,10 +586,10 @@ namespace QuareTro.Services
 
                                 // Split gap into leftover pieces (clear kerf between pieces). A used
                                 // side strip becomes the current column, which takes over its leftovers.
-                                bool continuesColumn = gap.IsTopRemainder && gap.X >= x + colW - geomTol2;
-                                if (!continuesColumn && gap.Height - (ry + kerf) > geomTol2)
+                                bool continuesColumn = gap.IsTopRemainder && gap.X >= x + colW - geomTol;
+                                if (!continuesColumn && gap.Height - (ry + kerf) > geomTol)
                                     sheet.Shelves.Insert(gIdx, new Rect(gap.X, gap.Y + ry + kerf, rx, gap.Height - (ry + kerf), gap.IsShelfRemainder, false));
-                                if (!continuesColumn && gap.Width - (rx + kerf) > geomTol2)
+                                if (!continuesColumn && gap.Width - (rx + kerf) > geomTol)
                                     sheet.Shelves.Add(new Rect(gap.X + rx + kerf, gap.Y, gap.Width - (rx + kerf), ry, false, false));
 
                                 // Multiple bottom segments from one strip can all be IsTopRemainder.
@@ -606,7 +605,7 @@ namespace QuareTro.Services
                                     // New remainder for the next column — remove other stale strip duplicates.
                                     double lastRowX = x + colW + kerf;
                                     double lastW = sheetRight - lastRowX;
-                                    if (lastW > geomTol2)
+                                    if (lastW > geomTol)
                                     {
                                         sheet.Shelves.RemoveAll(s => s.IsTopRemainder);
                                         sheet.Shelves.Add(new Rect(lastRowX, trim.Top, lastW, sH - trim.Top - trim.Bottom, false, true));
@@ -624,7 +623,7 @@ namespace QuareTro.Services
                 double rw, rh;
                 // While a column is empty its right limit is the sheet edge, so the first part
                 // sets the column width. Later parts must fit inside that width.
-                double colRight = colW > geomTol2 ? x + colW : sheetRight;
+                double colRight = colW > geomTol ? x + colW : sheetRight;
                 if (TryPlace(p, x, y, colRight, sheetBottom, canRot, out rw, out rh))
                 {
                     p.X = x; p.Y = y; p.Width = rw; p.Height = rh;
@@ -640,27 +639,27 @@ namespace QuareTro.Services
                 double nextX = x + colW + kerf;
                 // An empty column does not advance. This avoids skipping a kerf and a column that
                 // was never used.
-                if (colW <= geomTol2) nextX = x;
+                if (colW <= geomTol) nextX = x;
                 // With an empty column this branch is entered even when the width test fails, so
                 // the part still gets one attempt at the sheet edge.
-                if (nextX + Math.Min(p.Width, p.Height) <= sheetRight || colW <= geomTol2)
+                if (nextX + Math.Min(p.Width, p.Height) <= sheetRight || colW <= geomTol)
                 {
                     // When leaving a column, the space below its last part and the space beside
                     // each part narrower than the column are stored as gaps.
-                    if (minimizeGaps && colW > geomTol2)
+                    if (minimizeGaps && colW > geomTol)
                     {
                         double freeH = sheetBottom - y;
-                        if (freeH > geomTol2)
+                        if (freeH > geomTol)
                             sheet.Shelves.Add(new Rect(x, y, colW, freeH, true, false));
 
                         foreach (var cp in currentCol)
                         {
-                            if (cp.Width < colW - geomTol2)
+                            if (cp.Width < colW - geomTol)
                                 sheet.Shelves.Add(new Rect(cp.X + cp.Width + kerf, cp.Y, colW - (cp.Width + kerf), cp.Height));
                         }
                     }
 
-                    if (colW > geomTol2)
+                    if (colW > geomTol)
                     {
                         x = nextX;
                         y = trim.Top;
@@ -683,7 +682,7 @@ namespace QuareTro.Services
                             // Calculate the permanent last-column remainder (to the right of the new column width)
                             double lastColX = x + colW + kerf;
                             double lastW = sheetRight - lastColX;
-                            if (lastW > geomTol2)
+                            if (lastW > geomTol)
                             {
                                 sheet.Shelves.RemoveAll(s => s.IsTopRemainder);
                                 sheet.Shelves.Add(new Rect(lastColX, trim.Top, lastW, sH - trim.Top - trim.Bottom, false, true));
