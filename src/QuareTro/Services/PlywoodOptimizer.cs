@@ -558,13 +558,13 @@ namespace QuareTro.Services
             double sheetRight = sW - trim.Right;
             double sheetBottom = sH - trim.Bottom;
 
-            var elig2 = new List<Part>(eligible.Count);
+            var columnQueue = new List<Part>(eligible.Count);
             foreach (int idx in eligible)
-                elig2.Add(toPlace[idx]);
+                columnQueue.Add(toPlace[idx]);
 
-            for (int i = 0; i < elig2.Count; i++)
+            for (int i = 0; i < columnQueue.Count; i++)
             {
-                var p = elig2[i];
+                var p = columnQueue[i];
                 bool canRot = CanRotate(p, allowRotation, config);
 
                 bool placedGap = false;
@@ -581,7 +581,7 @@ namespace QuareTro.Services
                                 p.X = gap.X; p.Y = gap.Y; p.Width = rx; p.Height = ry;
                                 sheet.PlacedParts.Add(p);
                                 toPlace.Remove(p);
-                                elig2.RemoveAt(i--);
+                                columnQueue.RemoveAt(i--);
                                 sheet.Shelves.RemoveAt(gIdx);
 
                                 // Split gap into leftover pieces (clear kerf between pieces). A used
@@ -632,7 +632,7 @@ namespace QuareTro.Services
                     sheet.PlacedParts.Add(p);
                     currentCol.Add(p);
                     toPlace.Remove(p);
-                    elig2.RemoveAt(i--);
+                    columnQueue.RemoveAt(i--);
                     continue;
                 }
 
@@ -675,7 +675,7 @@ namespace QuareTro.Services
                         sheet.PlacedParts.Add(p);
                         currentCol.Add(p);
                         toPlace.Remove(p);
-                        elig2.RemoveAt(i--);
+                        columnQueue.RemoveAt(i--);
 
                         if (minimizeGaps)
                         {
