@@ -125,15 +125,15 @@ namespace QuareTro.Services
                 {
                     isBetter = false;
                 }
-                else if (totalArea > bestArea + 0.015625)
+                else if (totalArea > bestArea + geomTol)
                 {
                     isBetter = true;
                 }
-                else if (Math.Abs(totalArea - bestArea) < 0.015625 && unplaced < bestUnplaced)
+                else if (Math.Abs(totalArea - bestArea) < geomTol && unplaced < bestUnplaced)
                 {
                     isBetter = true;
                 }
-                else if (Math.Abs(totalArea - bestArea) < 0.015625 && unplaced == bestUnplaced)
+                else if (Math.Abs(totalArea - bestArea) < geomTol && unplaced == bestUnplaced)
                 {
                     if (prioritizeSafeCuts)
                     {
@@ -2081,15 +2081,15 @@ namespace QuareTro.Services
                 {
                     isBetter = false;
                 }
-                else if (totalArea > bestArea + 0.015625)
+                else if (totalArea > bestArea + geomTol)
                 {
                     isBetter = true;
                 }
-                else if (Math.Abs(totalArea - bestArea) < 0.015625 && unplaced < bestUnplaced)
+                else if (Math.Abs(totalArea - bestArea) < geomTol && unplaced < bestUnplaced)
                 {
                     isBetter = true;
                 }
-                else if (Math.Abs(totalArea - bestArea) < 0.015625 && unplaced == bestUnplaced)
+                else if (Math.Abs(totalArea - bestArea) < geomTol && unplaced == bestUnplaced)
                 {
                     if (prioritizeSafeCuts)
                     {
