@@ -139,21 +139,21 @@ namespace QuareTro.Services
                     {
                         var candidateCoverage = GetClearCutCoverage(r, sheetWidth, sheetHeight, edgeTrims, kerf);
                         var bestCoverage = GetClearCutCoverage(best, sheetWidth, sheetHeight, edgeTrims, kerf);
-                        if (candidateCoverage > bestCoverage + 0.0001)
+                        if (candidateCoverage > bestCoverage + Tolerances.Score)
                             isBetter = true;
-                        else if (Math.Abs(candidateCoverage - bestCoverage) < 0.0001)
+                        else if (Math.Abs(candidateCoverage - bestCoverage) < Tolerances.Score)
                         {
                             // Yield must rise by more than 0.0001 to win. When yield ties, fewer
                             // sheets wins. When everything ties, the earlier strategy stays.
-                            if (r.Yield > best.Yield + 0.0001)
+                            if (r.Yield > best.Yield + Tolerances.Score)
                                 isBetter = true;
-                            else if (Math.Abs(r.Yield - best.Yield) < 0.0001 && r.Sheets.Count < best.Sheets.Count)
+                            else if (Math.Abs(r.Yield - best.Yield) < Tolerances.Score && r.Sheets.Count < best.Sheets.Count)
                                 isBetter = true;
                         }
                     }
-                    else if (r.Yield > best.Yield + 0.0001)
+                    else if (r.Yield > best.Yield + Tolerances.Score)
                         isBetter = true;
-                    else if (Math.Abs(r.Yield - best.Yield) < 0.0001 && r.Sheets.Count < best.Sheets.Count)
+                    else if (Math.Abs(r.Yield - best.Yield) < Tolerances.Score && r.Sheets.Count < best.Sheets.Count)
                         isBetter = true;
                 }
 
@@ -891,15 +891,15 @@ namespace QuareTro.Services
             double bestS, double bestL, double bestZ)
         {
             // Primary: minimize short-side leftover (guillotine quality).
-            if (s < bestS - 0.0001) return true;
-            if (s > bestS + 0.0001) return false;
+            if (s < bestS - Tolerances.Score) return true;
+            if (s > bestS + Tolerances.Score) return false;
 
             // Secondary: minimize long-side leftover.
-            if (l < bestL - 0.0001) return true;
-            if (l > bestL + 0.0001) return false;
+            if (l < bestL - Tolerances.Score) return true;
+            if (l > bestL + Tolerances.Score) return false;
 
             // Tertiary: minimize overall waste.
-            return z < bestZ - 0.0001;
+            return z < bestZ - Tolerances.Score;
         }
 
         private static void PruneSlivers(List<Rect> rects, double minSafe)
@@ -2095,19 +2095,19 @@ namespace QuareTro.Services
                     {
                         double candidateCoverage = GetClearCutCoverage(r, sheetWidth, sheetHeight, trim, kerf);
                         double bestCoverage = GetClearCutCoverage(best, sheetWidth, sheetHeight, trim, kerf);
-                        if (candidateCoverage > bestCoverage + 0.0001)
+                        if (candidateCoverage > bestCoverage + Tolerances.Score)
                             isBetter = true;
-                        else if (Math.Abs(candidateCoverage - bestCoverage) < 0.0001)
+                        else if (Math.Abs(candidateCoverage - bestCoverage) < Tolerances.Score)
                         {
-                            if (r.Yield > best.Yield + 0.0001)
+                            if (r.Yield > best.Yield + Tolerances.Score)
                                 isBetter = true;
-                            else if (Math.Abs(r.Yield - best.Yield) < 0.0001 && r.Sheets.Count < best.Sheets.Count)
+                            else if (Math.Abs(r.Yield - best.Yield) < Tolerances.Score && r.Sheets.Count < best.Sheets.Count)
                                 isBetter = true;
                         }
                     }
-                    else if (r.Yield > best.Yield + 0.0001)
+                    else if (r.Yield > best.Yield + Tolerances.Score)
                         isBetter = true;
-                    else if (Math.Abs(r.Yield - best.Yield) < 0.0001 && r.Sheets.Count < best.Sheets.Count)
+                    else if (Math.Abs(r.Yield - best.Yield) < Tolerances.Score && r.Sheets.Count < best.Sheets.Count)
                         isBetter = true;
                 }
                 if (isBetter)
