@@ -1620,7 +1620,7 @@ namespace QuareTro.Services
             double kerf)
         {
             // A span with no height is never treated as a clear rip.
-            if (spanBottom - spanTop <= 0.001)
+            if (spanBottom - spanTop <= Tolerances.ClearCut)
                 return false;
 
             const double eps = 0.001;
@@ -1700,7 +1700,7 @@ namespace QuareTro.Services
             }
 
             // Edges on or next to the trim line are not rip positions.
-            return positions.Where(x => x > minX + 0.001 && x < maxX - 0.001).ToList();
+            return positions.Where(x => x > minX + Tolerances.ClearCut && x < maxX - Tolerances.ClearCut).ToList();
         }
 
         private static bool RangesOverlap(double aStart, double aEnd, double bStart, double bEnd, double epsilon)
@@ -1733,7 +1733,7 @@ namespace QuareTro.Services
                 // Only the rightmost edge of each strip is a candidate, and the last strip gets
                 // none. The range passed in is the usable width, which stands in for the height
                 // range in the clearance test.
-                if (ripX <= left + 0.001 || ripX >= right - 0.001)
+                if (ripX <= left + Tolerances.ClearCut || ripX >= right - Tolerances.ClearCut)
                     continue;
 
                 // Only keep rips that clear every part across the full usable height.
@@ -1769,13 +1769,13 @@ namespace QuareTro.Services
                 foreach (var zone in GetLongitudinalRipStripZones(placedParts, sheetWidth, trim, kerf))
                 {
                     var partsInZone = placedParts
-                        .Where(p => PartInHorizontalBand(p, band, 0.001))
+                        .Where(p => PartInHorizontalBand(p, band, Tolerances.ClearCut))
                         .Where(p =>
                         {
                             double cx = p.X + p.Width / 2.0;
                             // A part belongs to a zone by its centre X, and to a band by its
                             // centre Y, both with 0.001 slack.
-                            return cx >= zone.Left - 0.001 && cx <= zone.Right + 0.001;
+                            return cx >= zone.Left - Tolerances.ClearCut && cx <= zone.Right + Tolerances.ClearCut;
                         })
                         .ToList();
 
@@ -1793,7 +1793,7 @@ namespace QuareTro.Services
 
                         double xLeft = stripParts.Min(p => p.X);
                         double xRight = stripParts.Max(p => p.X + p.Width);
-                        if (xRight - xLeft <= 0.001)
+                        if (xRight - xLeft <= Tolerances.ClearCut)
                             continue;
 
                         for (int i = 0; i < stripParts.Count - 1; i++)
@@ -1829,11 +1829,11 @@ namespace QuareTro.Services
         {
             double minY = trim.Top;
             double maxY = sheetHeight - trim.Bottom;
-            if (maxY <= minY + 0.001)
+            if (maxY <= minY + Tolerances.ClearCut)
                 return Array.Empty<(double, double)>();
 
             var cutYs = GetFullCrosscutLanePositions(placedParts, sheetWidth, sheetHeight, trim, kerf)
-                .Where(y => y > minY + 0.001 && y < maxY - 0.001)
+                .Where(y => y > minY + Tolerances.ClearCut && y < maxY - Tolerances.ClearCut)
                 .Distinct()
                 .OrderBy(y => y)
                 .ToList();
@@ -1842,14 +1842,14 @@ namespace QuareTro.Services
             double bandTop = minY;
             foreach (double cut in cutYs)
             {
-                if (cut > bandTop + 0.001)
+                if (cut > bandTop + Tolerances.ClearCut)
                     bands.Add((bandTop, cut));
                 // The next band starts one kerf below the cut, because the blade removes that
                 // strip.
                 bandTop = cut + kerf;
             }
 
-            if (maxY > bandTop + 0.001)
+            if (maxY > bandTop + Tolerances.ClearCut)
                 bands.Add((bandTop, maxY));
 
             // With no interior crosscut the whole usable height is a single band.
@@ -1874,11 +1874,11 @@ namespace QuareTro.Services
         {
             foreach (var p in partsInZone)
             {
-                if (p.X + p.Width <= stripLeft + 0.001 || p.X >= stripRight - 0.001)
+                if (p.X + p.Width <= stripLeft + Tolerances.ClearCut || p.X >= stripRight - Tolerances.ClearCut)
                     continue;
-                if (p.Y + p.Height <= cutY + 0.001)
+                if (p.Y + p.Height <= cutY + Tolerances.ClearCut)
                     continue;
-                if (p.Y >= cutY + kerf - 0.001)
+                if (p.Y >= cutY + kerf - Tolerances.ClearCut)
                     continue;
                 return false;
             }
@@ -1890,14 +1890,14 @@ namespace QuareTro.Services
         {
             double minX = trim.Left;
             double maxX = sheetWidth - trim.Right;
-            if (maxX <= minX + 0.001)
+            if (maxX <= minX + Tolerances.ClearCut)
                 return Array.Empty<(double, double)>();
 
             // Zone boundaries merge full-height rip lanes with strip rip positions. Duplicates are
             // removed and the values are sorted before the zones are built.
             var ripXs = GetFullRipLanePositions(placedParts, sheetWidth, 0, trim, kerf)
                 .Concat(GetVerticalStripRipGuidePositions(placedParts, sheetWidth, trim, kerf))
-                .Where(p => p > minX + 0.001 && p < maxX - 0.001)
+                .Where(p => p > minX + Tolerances.ClearCut && p < maxX - Tolerances.ClearCut)
                 .Distinct()
                 .OrderBy(p => p)
                 .ToList();
@@ -1906,12 +1906,12 @@ namespace QuareTro.Services
             double prev = minX;
             foreach (double ripX in ripXs)
             {
-                if (ripX > prev + 0.001)
+                if (ripX > prev + Tolerances.ClearCut)
                     zones.Add((prev, ripX));
                 // The next zone starts after the kerf of this rip.
                 prev = ripX + kerf;
             }
-            if (maxX > prev + 0.001)
+            if (maxX > prev + Tolerances.ClearCut)
                 zones.Add((prev, maxX));
             return zones;
         }
@@ -1983,7 +1983,7 @@ namespace QuareTro.Services
             {
                 // Repeats the interior bound from CollectClearFullCutPositions, so any position it
                 // returns is enough.
-                if (cut > minAxis + 0.001 && cut < maxAxis - 0.001)
+                if (cut > minAxis + Tolerances.ClearCut && cut < maxAxis - Tolerances.ClearCut)
                     return true;
             }
 
