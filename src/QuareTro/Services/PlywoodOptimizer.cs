@@ -285,7 +285,7 @@ namespace QuareTro.Services
             // config that is created here.
             minimizeGaps = config.MinimizeGaps;
 
-            // PHASE 2: Fill in-house sheets first (Preference to scrap)
+            // Fill in-house sheets first (Preference to scrap)
             if (inHouseSheets != null && inHouseSheets.Count > 0)
             {
                 foreach (var stock in inHouseSheets)
@@ -720,7 +720,7 @@ namespace QuareTro.Services
             bool clearSafeRules = config != null && config.MinimumSafePieceSize > geomTol;
             double minSafe = clearSafeRules ? config.MinimumSafePieceSize : 0;
 
-            // PHASE 2: Fill in-house sheets first
+            // Fill in-house sheets first
             if (inHouseSheets != null && inHouseSheets.Count > 0)
             {
                 foreach (var stock in inHouseSheets)
@@ -1016,7 +1016,7 @@ namespace QuareTro.Services
             ApplyTrimMetadata(r, trim);
             var p = OrderPartsAdaptive(parts, sw, sh, allowRotation, OptimizationPriority.MinimizeCuts, preferLargestFirst: true);
 
-            // PHASE 2: Fill in-house sheets first
+            // Fill in-house sheets first
             if (inHouseSheets != null && inHouseSheets.Count > 0)
             {
                 foreach (var stock in inHouseSheets)
