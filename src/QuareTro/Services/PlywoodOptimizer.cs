@@ -707,7 +707,7 @@ namespace QuareTro.Services
         }
         #endregion
 
-        #region Max Rects - Elite Industrial Implementation
+        #region Max Rects
 
         private static PackingResult OptimizeMaxRects(List<Part> parts, double sw, double sh, double kerf, SheetEdgeTrims trim, bool allowRotation, List<Sheet> inHouseSheets = null,
             CutStrategyConfig config = null, bool requireGuillotineSplit = false)
