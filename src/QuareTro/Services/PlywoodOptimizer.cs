@@ -1662,12 +1662,12 @@ namespace QuareTro.Services
             var segments = new List<SheetCutGuideSegment>();
             var seen = new HashSet<(long, long, long, long)>();
 
-            var cutYs = GetCandidateVerticalRipPositions(placedParts, xMin, xMax);
+            var ripXs = GetCandidateVerticalRipPositions(placedParts, xMin, xMax);
             var bands = GetCrosscutHorizontalBands(placedParts, sheetWidth, sheetHeight, trim, kerf);
 
             foreach (var (bandTop, bandBottom) in bands)
             {
-                foreach (double ripX in cutYs)
+                foreach (double ripX in ripXs)
                 {
                     if (!IsClearVerticalRipInSpan(placedParts, ripX, bandTop, bandBottom, kerf))
                         continue;
@@ -2146,10 +2146,10 @@ namespace QuareTro.Services
                     break;
                 case CuttingStrategy.CrosscutFirstThenRip:
                     // Mirror the sheet, trims, in-house stock and parts, pack rows, then mirror back.
-                    var sw2 = trim.ForSwappedSheetDimensions();
+                    var swappedTrim = trim.ForSwappedSheetDimensions();
                     foreach (var part in toPlace)
                         (part.Width, part.Height) = (part.Height, part.Width);
-                    r = OptimizeShelf(toPlace, sh, sw, kerf, sw2, config.AllowPartRotation,
+                    r = OptimizeShelf(toPlace, sh, sw, kerf, swappedTrim, config.AllowPartRotation,
                         inHouseSheets?.Select(s => new Sheet { CustomWidth = s.CustomHeight, CustomHeight = s.CustomWidth, MaterialSpecies = s.MaterialSpecies }).ToList(),
                         config.MinimizeGaps, config);
                     foreach (var sheet in r.Sheets)
