@@ -1139,24 +1139,24 @@ namespace QuareTro.Services
         }
         #endregion
 
-        private static bool TryPlace(Part p, double x, double y, double sw, double sh, bool rotate, out double w, out double h)
+        private static bool TryPlace(Part p, double x, double y, double right, double bottom, bool rotate, out double w, out double h)
         {
             double nw = p.Width, nh = p.Height;
-            // The sw and sh passed here are the right and bottom limits of the area, not its size.
+            // The right and bottom passed here are limits of the area, not its size.
             // The test is whether x + width stays at or below that limit.
-            bool fitsNormal = (x + nw <= sw && y + nh <= sh);
+            bool fitsNormal = (x + nw <= right && y + nh <= bottom);
 
             if (rotate)
             {
                 double rw = p.Height, rh = p.Width;
-                bool fitsRot = (x + rw <= sw && y + rh <= sh);
+                bool fitsRot = (x + rw <= right && y + rh <= bottom);
 
                 // When both orientations fit, the part's long axis is matched to the long axis of
                 // the free area. Example: in a 40x20 area a 10x30 part is laid as 30x10.
                 if (fitsNormal && fitsRot)
                 {
                     // Alignment: Match part aspect with available area aspect
-                    bool sheetLandscape = sw - x > sh - y;
+                    bool sheetLandscape = right - x > bottom - y;
                     bool partLandscape = nw > nh;
 
                     if (sheetLandscape == partLandscape)
