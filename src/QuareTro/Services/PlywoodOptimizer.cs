@@ -714,7 +714,7 @@ namespace QuareTro.Services
         {
             var r = new PackingResult { SheetWidth = sw, SheetHeight = sh, StrategyName = "MaxRects" };
             ApplyTrimMetadata(r, trim);
-            var p = OrderPartsAdaptive(parts, sw, sh, allowRotation, OptimizationPriority.MinimizeWaste, preferLargestFirst: true);
+            var toPlace = OrderPartsAdaptive(parts, sw, sh, allowRotation, OptimizationPriority.MinimizeWaste, preferLargestFirst: true);
 
             // Minimum-piece rules apply only when the config sets a minimum larger than geomTol.
             bool clearSafeRules = config != null && config.MinimumSafePieceSize > geomTol;
@@ -731,27 +731,27 @@ namespace QuareTro.Services
                     // Every in-house sheet starts with a single free area inside the trims, sized
                     // by its own dimensions.
                     inHouse.FreeRects.Add(new Rect(trim.Left, trim.Top, trim.UsableWidth(effW), trim.UsableHeight(effH)));
-                    PackOntoMaxRectsSheet(inHouse, kerf, allowRotation, config, p, inHouse.MaterialSpecies,
+                    PackOntoMaxRectsSheet(inHouse, kerf, allowRotation, config, toPlace, inHouse.MaterialSpecies,
                         requireGuillotineSplit, minSafe);
                     if (inHouse.PlacedParts.Count > 0) r.Sheets.Add(inHouse);
                 }
             }
 
-            while (p.Count > 0)
+            while (toPlace.Count > 0)
             {
                 var sheet = new Sheet();
                 sheet.FreeRects.Add(new Rect(trim.Left, trim.Top, trim.UsableWidth(sw), trim.UsableHeight(sh)));
 
-                int countBefore = p.Count;
-                PackOntoMaxRectsSheet(sheet, kerf, allowRotation, config, p, null,
+                int countBefore = toPlace.Count;
+                PackOntoMaxRectsSheet(sheet, kerf, allowRotation, config, toPlace, null,
                     requireGuillotineSplit, minSafe);
 
                 // A fresh sheet that takes no part ends the loop, and the rest of the parts are
                 // reported as unplaced.
-                if (p.Count == countBefore)
+                if (toPlace.Count == countBefore)
                 {
                     // Can not place any more parts
-                    r.UnplacedParts.AddRange(p);
+                    r.UnplacedParts.AddRange(toPlace);
                     break;
                 }
 
@@ -1014,7 +1014,7 @@ namespace QuareTro.Services
         {
             var r = new PackingResult { SheetWidth = sw, SheetHeight = sh, StrategyName = "Guillotine (Recursive)" };
             ApplyTrimMetadata(r, trim);
-            var p = OrderPartsAdaptive(parts, sw, sh, allowRotation, OptimizationPriority.MinimizeCuts, preferLargestFirst: true);
+            var toPlace = OrderPartsAdaptive(parts, sw, sh, allowRotation, OptimizationPriority.MinimizeCuts, preferLargestFirst: true);
 
             // Fill in-house sheets first
             if (inHouseSheets != null && inHouseSheets.Count > 0)
@@ -1025,28 +1025,28 @@ namespace QuareTro.Services
                     double effW = stock.CustomWidth ?? sw;
                     double effH = stock.CustomHeight ?? sh;
                     var freeRects = new List<Rect> { new Rect(trim.Left, trim.Top, trim.UsableWidth(effW), trim.UsableHeight(effH)) };
-                    var partsForStock = p;
+                    var partsForStock = toPlace;
                     if (!string.IsNullOrEmpty(inHouse.MaterialSpecies))
                     {
                         // Species-filtered stock works on a filtered copy of the list. Parts
                         // placed from it are removed from the shared list through globalToPlace.
-                        partsForStock = p.Where(part => string.IsNullOrEmpty(part.MaterialSpecies) || part.MaterialSpecies.Equals(inHouse.MaterialSpecies, StringComparison.OrdinalIgnoreCase)).ToList();
+                        partsForStock = toPlace.Where(part => string.IsNullOrEmpty(part.MaterialSpecies) || part.MaterialSpecies.Equals(inHouse.MaterialSpecies, StringComparison.OrdinalIgnoreCase)).ToList();
                     }
                     if (partsForStock.Count > 0)
                     {
-                        PlaceGuillotine(partsForStock, freeRects, inHouse, kerf, allowRotation, p, config);
+                        PlaceGuillotine(partsForStock, freeRects, inHouse, kerf, allowRotation, toPlace, config);
                         if (inHouse.PlacedParts.Count > 0) r.Sheets.Add(inHouse);
                     }
                 }
             }
 
-            while (p.Count > 0)
+            while (toPlace.Count > 0)
             {
                 var sheet = new Sheet();
                 var freeRects = new List<Rect> { new Rect(trim.Left, trim.Top, trim.UsableWidth(sw), trim.UsableHeight(sh)) };
-                int countBefore = p.Count;
-                PlaceGuillotine(p, freeRects, sheet, kerf, allowRotation, null, config);
-                if (p.Count == countBefore) { r.UnplacedParts.AddRange(p); break; }
+                int countBefore = toPlace.Count;
+                PlaceGuillotine(toPlace, freeRects, sheet, kerf, allowRotation, null, config);
+                if (toPlace.Count == countBefore) { r.UnplacedParts.AddRange(toPlace); break; }
                 r.Sheets.Add(sheet);
             }
             return r;
