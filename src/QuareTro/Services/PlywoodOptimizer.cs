@@ -777,7 +777,7 @@ namespace QuareTro.Services
 
                 double bestShortSideLeft = double.MaxValue;
                 double bestLongSideLeft = double.MaxValue;
-                double bestZScore = double.MaxValue;
+                double bestAreaFit = double.MaxValue;
 
                 for (int i = 0; i < toPlace.Count; i++)
                 {
@@ -801,17 +801,17 @@ namespace QuareTro.Services
                             double leftoverVert = rect.Height - part.Height;
                             double shortSideFit = Math.Min(leftoverHoriz, leftoverVert);
                             double longSideFit = Math.Max(leftoverHoriz, leftoverVert);
-                            double zScore = (rect.Width * rect.Height) - (part.Width * part.Height);
+                            double areaFit = (rect.Width * rect.Height) - (part.Width * part.Height);
 
                             // A candidate is rejected when it would leave an offcut narrower than
                             // minSafe. After that the best short-side fit wins, then the best
                             // long-side fit, then the least area waste.
                             if (LeavesValidOffcut(leftoverHoriz, leftoverVert, minSafe) &&
-                                ScoreBeats(shortSideFit, longSideFit, zScore, bestShortSideLeft, bestLongSideLeft, bestZScore))
+                                ScoreBeats(shortSideFit, longSideFit, areaFit, bestShortSideLeft, bestLongSideLeft, bestAreaFit))
                             {
                                 bestShortSideLeft = shortSideFit;
                                 bestLongSideLeft = longSideFit;
-                                bestZScore = zScore;
+                                bestAreaFit = areaFit;
                                 bestPartIdx = i;
                                 bestRectIdx = j;
                                 bestRot = false;
@@ -825,16 +825,16 @@ namespace QuareTro.Services
                             double leftoverVert = rect.Height - part.Width;
                             double shortSideFit = Math.Min(leftoverHoriz, leftoverVert);
                             double longSideFit = Math.Max(leftoverHoriz, leftoverVert);
-                            // The area is the same after rotation, so zScore matches the unrotated
+                            // The area is the same after rotation, so areaFit matches the unrotated
                             // case. Only the side leftovers tell the two orientations apart.
-                            double zScore = (rect.Width * rect.Height) - (part.Width * part.Height);
+                            double areaFit = (rect.Width * rect.Height) - (part.Width * part.Height);
 
                             if (LeavesValidOffcut(leftoverHoriz, leftoverVert, minSafe) &&
-                                ScoreBeats(shortSideFit, longSideFit, zScore, bestShortSideLeft, bestLongSideLeft, bestZScore))
+                                ScoreBeats(shortSideFit, longSideFit, areaFit, bestShortSideLeft, bestLongSideLeft, bestAreaFit))
                             {
                                 bestShortSideLeft = shortSideFit;
                                 bestLongSideLeft = longSideFit;
-                                bestZScore = zScore;
+                                bestAreaFit = areaFit;
                                 bestPartIdx = i;
                                 bestRectIdx = j;
                                 bestRot = true;
