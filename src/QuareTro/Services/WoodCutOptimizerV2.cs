@@ -105,7 +105,7 @@ namespace QuareTro.Services
                 double x = 0;
                 double y = 0;
                 double bandHeight = 0;
-                var band = new List<CutPart>();
+                var placedOnBoard = new List<CutPart>();
 
                 // Iterates over a snapshot so the live list is never modified mid-loop; placed
                 // parts are only removed after this board is finished.
@@ -118,7 +118,7 @@ namespace QuareTro.Services
                         // end without blocking the placement.
                         x += part.Length + _sawKerf;
                         bandHeight = Math.Max(bandHeight, part.Width);
-                        band.Add(part);
+                        placedOnBoard.Add(part);
                         continue;
                     }
 
@@ -137,14 +137,14 @@ namespace QuareTro.Services
                             layout.Placements.Add(new PartPlacement { Part = part, X = x, Y = y });
                             x += part.Length + _sawKerf;
                             bandHeight = part.Width;
-                            band.Add(part);
+                            placedOnBoard.Add(part);
                         }
                     }
                 }
 
-                // Every placed part is added to band, so this removes all parts placed on this
+                // Every placed part is added to placedOnBoard, so this removes all parts placed on this
                 // board, not only those in the last row.
-                foreach (var assigned in band)
+                foreach (var assigned in placedOnBoard)
                 {
                     expandedParts.Remove(assigned);
                 }
