@@ -106,8 +106,7 @@ namespace QuareTro.Services
             var result = new List<Part>();
             foreach (var p in template.Parts)
             {
-                var part = p.Clone();
-                result.Add(part);
+                result.Add(p.Clone());
             }
             return result;
         }
