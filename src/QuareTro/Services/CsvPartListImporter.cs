@@ -244,30 +244,30 @@ namespace QuareTro.Services
             return ',';
         }
 
-        public static string NormalizeDecimal(string val)
+        public static string NormalizeDecimal(string number)
         {
             // Empty input becomes "0" so callers can parse it; the importer then rejects zero.
-            if (string.IsNullOrEmpty(val)) return "0";
-            bool hasComma = val.Contains(",");
-            bool hasPeriod = val.Contains(".");
+            if (string.IsNullOrEmpty(number)) return "0";
+            bool hasComma = number.Contains(",");
+            bool hasPeriod = number.Contains(".");
 
             if (hasComma && hasPeriod)
             {
                 // The last separator is the decimal one: "1.234,5" becomes "1234.5" and "1,234.5"
                 // becomes "1234.5".
-                if (val.LastIndexOf(',') >= val.LastIndexOf('.'))
-                    return val.Replace(".", "").Replace(',', '.');
-                return val.Replace(",", "");
+                if (number.LastIndexOf(',') >= number.LastIndexOf('.'))
+                    return number.Replace(".", "").Replace(',', '.');
+                return number.Replace(",", "");
             }
 
             if (hasComma)
             {
-                if (!UsThousandsGroupsCommaOnly.IsMatch(val))
-                    return val.Replace(',', '.');
-                return val.Replace(",", "");
+                if (!UsThousandsGroupsCommaOnly.IsMatch(number))
+                    return number.Replace(',', '.');
+                return number.Replace(",", "");
             }
 
-            return val;
+            return number;
         }
 
         public static string[] SplitCsvLine(string line, char delimiter)
