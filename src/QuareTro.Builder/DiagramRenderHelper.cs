@@ -11,7 +11,7 @@ internal static class DiagramRenderHelper
     /// drawn.
     /// </summary>
     public static bool ExceedsDrawLimit(int moduleCount) =>
-        moduleCount > 800;
+        moduleCount > BuilderInputLimits.MaxDiagramPlacements;
 
     public static bool ExceedsDrawLimit(WallLayoutResult result) =>
         ExceedsDrawLimit(result.BaseSheetCount);
