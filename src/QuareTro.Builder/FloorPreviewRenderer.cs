@@ -10,7 +10,7 @@ public static class FloorPreviewRenderer
     /// Draws the boards through WallPreviewRenderer first, then adds length and width labels using
     /// the same scale, so the labels line up with the drawing.
     /// </summary>
-    public static void Render(Canvas canvas, WallLayoutResult result, double lengthFeet, double widthFeet, double maxWidth = 480, double maxHeight = 0)
+    public static void Render(Canvas canvas, WallLayoutResult result, double lengthFeet, double widthFeet, double maxWidth = WallPreviewRenderer.DefaultMaxWidth, double maxHeight = 0)
     {
         WallPreviewRenderer.Render(canvas, result, maxWidth, maxHeight);
         if (!result.IsValid)
