@@ -473,8 +473,8 @@ public static class TabPrintService
         var resized = new RenderTargetBitmap(
             pixelW,
             pixelH,
-            MinDiagramHeight,
-            MinDiagramHeight,
+            96,
+            96,
             PixelFormats.Pbgra32);
         resized.Render(drawing);
         resized.Freeze();
@@ -502,8 +502,8 @@ public static class TabPrintService
             var bitmap = new RenderTargetBitmap(
                 width,
                 height,
-                MinDiagramHeight,
-                MinDiagramHeight,
+                96,
+                96,
                 PixelFormats.Pbgra32);
             bitmap.Render(element);
             bitmap.Freeze();
