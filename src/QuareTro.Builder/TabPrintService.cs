@@ -170,9 +170,6 @@ public static class TabPrintService
             // The bitmap is fitted to width only; the Viewbox below shrinks it further to the row
             // height, and DownOnly keeps it from being enlarged.
             var fit = FitBitmap(diagramSource, contentWidth, double.PositiveInfinity);
-            var fitSource = fit.Source;
-            var fitWidth = fit.Width;
-            var fitHeight = fit.Height;
             var viewbox = new Viewbox
             {
                 Stretch = Stretch.Uniform,
@@ -182,9 +179,9 @@ public static class TabPrintService
                 Margin = new Thickness(0, 0, 0, 2),
                 Child = new Image
                 {
-                    Source = fitSource,
-                    Width = fitWidth,
-                    Height = fitHeight,
+                    Source = fit.Source,
+                    Width = fit.Width,
+                    Height = fit.Height,
                     Stretch = Stretch.None,
                 },
             };
