@@ -122,17 +122,17 @@ public static class TabPrintService
             Background = Brushes.White,
         };
 
-        var stack = new Grid
+        var pageGrid = new Grid
         {
             Width = contentWidth,
             Height = contentHeight,
             Margin = new Thickness(PageMargin),
         };
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        pageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         // The middle row takes the space the other rows leave, and never less than
         // MinDiagramHeight, so the diagram always keeps some room.
-        stack.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star), MinHeight = MinDiagramHeight });
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        pageGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star), MinHeight = MinDiagramHeight });
+        pageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
         var summaryPanel = BuildSummaryPanel(report, contentWidth, compact: false);
         // Measured with unlimited height to get the summary's natural height before it is placed
@@ -149,8 +149,8 @@ public static class TabPrintService
         // The height after any compact rebuild is what later decides the disclaimer sizing.
         var summaryDesiredHeight = summaryPanel.DesiredSize.Height;
 
-        stack.Children.Add(summaryPanel);
-        Grid.SetRow(stack.Children[^1], 0);
+        pageGrid.Children.Add(summaryPanel);
+        Grid.SetRow(pageGrid.Children[^1], 0);
 
         if (diagramSource != null)
         {
@@ -187,7 +187,7 @@ public static class TabPrintService
             };
             Grid.SetRow(viewbox, 1);
             diagramGrid.Children.Add(viewbox);
-            stack.Children.Add(diagramGrid);
+            pageGrid.Children.Add(diagramGrid);
             Grid.SetRow(diagramGrid, 1);
         }
         else
@@ -195,8 +195,8 @@ public static class TabPrintService
             // An empty border fills the diagram row so the disclaimer stays at the bottom of the
             // page.
             var placeholder = new Border();
-            stack.Children.Add(placeholder);
-            Grid.SetRow(stack.Children[^1], 1);
+            pageGrid.Children.Add(placeholder);
+            Grid.SetRow(pageGrid.Children[^1], 1);
         }
 
         if (!string.IsNullOrWhiteSpace(report.Disclaimer))
@@ -214,11 +214,11 @@ public static class TabPrintService
                 LineHeight = pageIsTight ? 12 : 13,
                 Margin = new Thickness(0, pageIsTight ? 4 : 6, 0, 0),
             };
-            stack.Children.Add(disclaimer);
-            Grid.SetRow(stack.Children[^1], 2);
+            pageGrid.Children.Add(disclaimer);
+            Grid.SetRow(pageGrid.Children[^1], 2);
         }
 
-        fixedPage.Children.Add(stack);
+        fixedPage.Children.Add(pageGrid);
 
         var fixedDocument = new FixedDocument();
         var pageContent = new PageContent();
