@@ -427,13 +427,13 @@ public static class ShedPreviewRenderer
     {
         // On a mono-slope the left edge is the high side: a raised peak above the eave, which is
         // the low right edge.
-        double lowPeakY = eaveY - ridgePx;
+        double highEndY = eaveY - ridgePx;
         Polygon side = new()
         {
             Points =
             [
                 new Point(originX, floorY),
-                new Point(originX, lowPeakY),
+                new Point(originX, highEndY),
                 new Point(originX + wallW, eaveY),
                 new Point(originX + wallW, floorY),
             ],
@@ -455,7 +455,7 @@ public static class ShedPreviewRenderer
             canvas.Children.Add(new Line
             {
                 X1 = originX,
-                Y1 = lowPeakY,
+                Y1 = highEndY,
                 X2 = originX + wallW,
                 Y2 = eaveY,
                 Stroke = new SolidColorBrush(Color.FromRgb(0x1E, 0x3C, 0x78)),
@@ -480,7 +480,7 @@ public static class ShedPreviewRenderer
                 FontWeights.Normal,
                 Color.FromRgb(0x64, 0x64, 0x64),
                 originX + wallW / 2 - 40,
-                lowPeakY - 18));
+                highEndY - 18));
         }
     }
 
