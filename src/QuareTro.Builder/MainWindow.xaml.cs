@@ -423,7 +423,7 @@ public partial class MainWindow : System.Windows.Window
 
         // The shed walls are always laid out horizontally, so the stagger offset uses Horizontal
         // whatever other tabs choose. With the box unchecked the offset is 0.
-        var wallStageIn = ShedStaggerCheck.IsChecked == true
+        var wallStaggerIn = ShedStaggerCheck.IsChecked == true
             ? WallPanelLayout.DefaultStaggerInches(stock, PanelHangDirection.Horizontal)
             : 0d;
 
@@ -461,7 +461,7 @@ public partial class MainWindow : System.Windows.Window
                 wallHeightFt,
                 stock,
                 PanelHangDirection.Horizontal,
-                wallStageIn,
+                wallStaggerIn,
                 doorOpenings), 0d);
             // The ridge rise is taken over the full shed width in inches. For example, an 8 ft
             // width is 96 in.
@@ -472,7 +472,7 @@ public partial class MainWindow : System.Windows.Window
                 wallHeightFt * 12d,
                 stock,
                 PanelHangDirection.Horizontal,
-                wallStageIn));
+                wallStaggerIn));
         }
 
         // The preview is drawn before the validity check, so the canvas is rendered from the
