@@ -602,7 +602,7 @@ public partial class MainWindow : System.Windows.Window
         var hang = RoofDirectionCombo.SelectedIndex == 1 ? PanelHangDirection.Vertical : PanelHangDirection.Horizontal;
         var stagger = RoofStaggerCheck.IsChecked == true;
 
-        var input = RoofSheathingLayout.Layout(
+        var sheathing = RoofSheathingLayout.Layout(
             lengthFt,
             widthFt,
             pitch,
@@ -612,9 +612,9 @@ public partial class MainWindow : System.Windows.Window
             stagger,
             wastePercent);
 
-        if (!input.IsValid)
+        if (!sheathing.IsValid)
         {
-            RoofSummaryLabel.Text = input.Message ?? "Invalid roof size.";
+            RoofSummaryLabel.Text = sheathing.Message ?? "Invalid roof size.";
             RoofSheetCountLabel.Text = "Sheets: —";
             RoofOrderLineLabel.Text = string.Empty;
             RoofPanelCanvas.Children.Clear();
@@ -624,35 +624,35 @@ public partial class MainWindow : System.Windows.Window
 
         // Only one face is laid out and drawn. With a gable (PlaneCount 2), the sheet totals in
         // the result already cover both identical faces.
-        var layout = input.OneFaceLayout;
+        var layout = sheathing.OneFaceLayout;
         var basePerFace = layout.BaseSheetCount;
         // For example, 12 pieces per face on a gable reads "12 sheets per face × 2".
-        var surfaceNote = input.PlaneCount == 2
+        var surfaceNote = sheathing.PlaneCount == 2
             ? $" · {basePerFace} sheets per face × 2"
             : string.Empty;
         RoofPlanDimsLabel.Text =
-            $"{lengthFt:0.#}′ along ridge × {input.SlopeLengthFeetPerFace:0.##}′ slope (one face)" +
-            (input.PlaneCount == 2 ? " · gable ×2" : "");
+            $"{lengthFt:0.#}′ along ridge × {sheathing.SlopeLengthFeetPerFace:0.##}′ slope (one face)" +
+            (sheathing.PlaneCount == 2 ? " · gable ×2" : "");
         RoofSummaryLabel.Text =
             $"Roof {lengthFt:0.#}×{widthFt:0.#} ft footprint · {pitch.Label} · {RoofSheathingLayout.SurfaceLabel(surface)} · " +
             $"{PanelCatalog.StockLabel(stock)} · {(hang == PanelHangDirection.Horizontal ? "horizontal" : "vertical")} run · " +
             $"{layout.BaseSheetCount} pieces on diagram{surfaceNote}";
         RoofSheetCountLabel.Text =
-            $"Sheets: {input.SheetsWithWaste} (base {input.BaseSheetCount}, waste {wastePercent:0.#}%" +
-            $"{(input.PlaneCount == 2 ? $"; {basePerFace} per face" : "")})";
-        RoofOrderLineLabel.Text = PanelCatalog.RoofOrderLine(input.SheetsWithWaste, stock, material);
+            $"Sheets: {sheathing.SheetsWithWaste} (base {sheathing.BaseSheetCount}, waste {wastePercent:0.#}%" +
+            $"{(sheathing.PlaneCount == 2 ? $"; {basePerFace} per face" : "")})";
+        RoofOrderLineLabel.Text = PanelCatalog.RoofOrderLine(sheathing.SheetsWithWaste, stock, material);
 
         var (viewW, viewH) = PreviewBudget(RoofPreviewScroller);
         // The floor renderer is reused because the developed roof face is a flat rectangle: ridge
         // length by slope length per face.
-        FloorPreviewRenderer.Render(RoofPanelCanvas, layout, lengthFt, input.SlopeLengthFeetPerFace, viewW, viewH);
+        FloorPreviewRenderer.Render(RoofPanelCanvas, layout, lengthFt, sheathing.SlopeLengthFeetPerFace, viewW, viewH);
 
         _roofViewDetails = string.Join(
             Environment.NewLine,
             new[]
             {
                 $"Roof sheathing: {lengthFt:0.#}′ × {widthFt:0.#}′ footprint · {RoofSheathingLayout.SurfaceLabel(surface)} · pitch {pitch.Label}.",
-                $"Developed face: {lengthFt:0.#}′ × {input.SlopeLengthFeetPerFace:0.##}′ slope.",
+                $"Developed face: {lengthFt:0.#}′ × {sheathing.SlopeLengthFeetPerFace:0.##}′ slope.",
                 RoofSurfaceExplain.InlineNote(surface),
                 "Length and width are footprint (plan view). Pitch with width sizes the sloped face for the diagram and sheet count — not just a line on the order.",
                 RoofSummaryLabel.Text,
