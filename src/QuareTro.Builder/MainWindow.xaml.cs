@@ -537,9 +537,9 @@ public partial class MainWindow : System.Windows.Window
         {
             // The wall pieces combine the side walls, the gable-end walls and the gable triangles.
             // The stock count shown beside them comes from WallShellStock.
-            var wallStock = b.SideWallBase + b.GableWallBase + b.GableTriangleBase;
+            var wallPieces = b.SideWallBase + b.GableWallBase + b.GableTriangleBase;
             breakdown.Add(
-                $"Walls: {wallStock} pcs on layout ({b.WallShellStock} stock)" +
+                $"Walls: {wallPieces} pcs on layout ({b.WallShellStock} stock)" +
                 (b.GableTriangleBase > 0 ? $" · sides {b.SideWallBase}, gable walls {b.GableWallBase}, gable Δ {b.GableTriangleBase} pcs" : "") +
                 $" → {wallOrder} order");
         }
