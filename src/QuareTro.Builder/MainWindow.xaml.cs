@@ -1120,11 +1120,11 @@ public partial class MainWindow : System.Windows.Window
 
         // The plan limits are checked before the values are copied into the view model, so an
         // out-of-range size never reaches Recalculate.
-        var planWall = BuilderInputLimits.ValidatePlanFeet(lengthFt, "Length")
+        var planErr = BuilderInputLimits.ValidatePlanFeet(lengthFt, "Length")
             ?? BuilderInputLimits.ValidateWallHeightFeet(heightFt);
-        if (planWall != null)
+        if (planErr != null)
         {
-            SummaryLabel.Text = planWall;
+            SummaryLabel.Text = planErr;
             SheetCountLabel.Text = "Sheets: —";
             OrderLineLabel.Text = string.Empty;
             PreviewCanvas.Children.Clear();
