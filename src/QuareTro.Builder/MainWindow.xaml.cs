@@ -1252,8 +1252,8 @@ public partial class MainWindow : System.Windows.Window
                 null);
         }
 
-        var desc2 = list.Count > 0 ? $"{list.Count} manual opening(s)." : "Openings enabled but none entered.";
-        return (list, null, desc2);
+        var manualDesc = list.Count > 0 ? $"{list.Count} manual opening(s)." : "Openings enabled but none entered.";
+        return (list, null, manualDesc);
     }
 
     private static void TryAddOpening(
