@@ -1434,8 +1434,7 @@ public partial class MainWindow : System.Windows.Window
 
     private void OnHelpClick(object sender, RoutedEventArgs e)
     {
-        var owner = this;
-        var help = new HelpWindow { Owner = owner };
+        var help = new HelpWindow { Owner = this };
         help.ShowDialog();
         // The license label is re-read after the modal help window closes, so any license change
         // made there is reflected.
