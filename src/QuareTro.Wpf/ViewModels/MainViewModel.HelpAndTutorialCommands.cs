@@ -369,7 +369,7 @@ namespace QuareTro.Wpf.ViewModels
             ShowQuickStart = true;
             QuickStartPath = QuickStartPathPicker;
             QuickStartStepIndex = 0;
-            ActiveTabIndex = 0;
+            ActiveTabIndex = TabOptimization;
         }
 
         [RelayCommand]
@@ -481,7 +481,7 @@ namespace QuareTro.Wpf.ViewModels
             EdgeTrim = 0.25;
             SheetCutWorkflow = SheetCutWorkflow.StrictClearRipAndCrosscutPerSheet;
             AllowRotation = true;
-            ActiveTabIndex = 0;
+            ActiveTabIndex = TabOptimization;
         }
 
         /// <summary>
@@ -512,11 +512,11 @@ namespace QuareTro.Wpf.ViewModels
                 case 5:
                     break;
                 case 6:
-                    ActiveTabIndex = 2;
+                    ActiveTabIndex = TabSettings;
                     StatusMessage = "Guided demo: solid setup is in Settings. Panel mode and allowances are shown here.";
                     break;
                 case 7:
-                    ActiveTabIndex = 0;
+                    ActiveTabIndex = TabOptimization;
                     // This is also not awaited. The tab switches back to 0 first, so the result
                     // appears in the main view.
                     _ = OptimizeSolidWoodAsync();

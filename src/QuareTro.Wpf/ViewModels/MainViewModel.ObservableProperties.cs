@@ -520,14 +520,14 @@ namespace QuareTro.Wpf.ViewModels
         partial void OnActiveTabIndexChanged(int value)
         {
             // Tab 2 only needs its banner refreshed and never builds the floor preview.
-            if (value == 2)
+            if (value == TabSettings)
             {
                 RefreshLicenseBanner();
                 return;
             }
 
             // Only tab 3 shows the coverage floor preview. Every other tab leaves it untouched.
-            if (value != 3) return;
+            if (value != TabCoveragePlanner) return;
 
             var dispatcher = Application.Current?.Dispatcher;
             // With no running application there is no dispatcher, so the preview is built
@@ -600,7 +600,7 @@ namespace QuareTro.Wpf.ViewModels
             // On path 2, step 7 happens on tab 1. Every step not listed here returns to tab 0.
             if (QuickStartPath == 2 && value == 7)
             {
-                ActiveTabIndex = 1;
+                ActiveTabIndex = TabLayout;
                 return;
             }
 
@@ -608,12 +608,12 @@ namespace QuareTro.Wpf.ViewModels
             // count.
             if (QuickStartPath == 3 && value == 9)
             {
-                ActiveTabIndex = 1;
+                ActiveTabIndex = TabLayout;
                 return;
             }
 
             // Every other step, on any path, is shown on tab 0.
-            ActiveTabIndex = 0;
+            ActiveTabIndex = TabOptimization;
         }
 
         [ObservableProperty]
@@ -678,17 +678,17 @@ namespace QuareTro.Wpf.ViewModels
             // Steps 5 and 8 show tab 1, step 6 shows tab 2, and all other steps show tab 0.
             if (value == 5 || value == 8)
             {
-                ActiveTabIndex = 1;
+                ActiveTabIndex = TabLayout;
                 return;
             }
 
             if (value == 6)
             {
-                ActiveTabIndex = 2;
+                ActiveTabIndex = TabSettings;
                 return;
             }
 
-            ActiveTabIndex = 0;
+            ActiveTabIndex = TabOptimization;
         }
 
         [ObservableProperty]

@@ -453,7 +453,7 @@ namespace QuareTro.Wpf.ViewModels
                 _lastOptimizationResult = null;
                 RefreshPartLabelPrintAvailability();
                 _lastSolidOptimizationResult = result;
-                ActiveTabIndex = 1;
+                ActiveTabIndex = TabLayout;
                 RefreshLayoutTabSheetOutcomeLabels();
             }
             catch (Exception ex)

@@ -429,7 +429,7 @@ namespace QuareTro.Wpf.ViewModels
                 return;
             }
 
-            ActiveTabIndex = 0;
+            ActiveTabIndex = TabOptimization;
         }
 
         [RelayCommand]
@@ -510,7 +510,7 @@ namespace QuareTro.Wpf.ViewModels
                 ImportStatusBannerText = string.Empty;
             }
 
-            ActiveTabIndex = 0; // Switch user to Parts tab
+            ActiveTabIndex = TabOptimization; // Switch user to Parts tab
         }
 
         private static CsvPartListImportResult ImportFromQuareTroJson(string filePath)
@@ -705,7 +705,7 @@ namespace QuareTro.Wpf.ViewModels
         [RelayCommand]
         private void OpenSolidWoodSettings()
         {
-            ActiveTabIndex = 2;
+            ActiveTabIndex = TabSettings;
             StatusMessage = "Solid Wood settings are in Settings -> Solid wood rough-stock allowances.";
         }
 
