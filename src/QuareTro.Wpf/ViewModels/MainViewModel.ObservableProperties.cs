@@ -598,7 +598,7 @@ namespace QuareTro.Wpf.ViewModels
                 return;
 
             // On path 2, step 7 happens on tab 1. Every step not listed here returns to tab 0.
-            if (QuickStartPath == 2 && value == 7)
+            if (QuickStartPath == QuickStartPathSheet && value == 7)
             {
                 ActiveTabIndex = TabLayout;
                 return;
@@ -606,7 +606,7 @@ namespace QuareTro.Wpf.ViewModels
 
             // On path 3, the matching step is index 9, because this path has a different step
             // count.
-            if (QuickStartPath == 3 && value == 9)
+            if (QuickStartPath == QuickStartPathSolid && value == 9)
             {
                 ActiveTabIndex = TabLayout;
                 return;

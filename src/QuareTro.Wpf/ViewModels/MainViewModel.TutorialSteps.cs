@@ -27,9 +27,9 @@ namespace QuareTro.Wpf.ViewModels
         /// no path or the step has been reset to 0, even with a path already chosen. Real steps
         /// start at 1.
         /// </summary>
-        public bool QuickStartIsPickingPath => QuickStartPath == 0 || QuickStartStepIndex == 0;
+        public bool QuickStartIsPickingPath => QuickStartPath == QuickStartPathPicker || QuickStartStepIndex == 0;
  
-        public bool QuickStartPathChosen => QuickStartPath != 0;
+        public bool QuickStartPathChosen => QuickStartPath != QuickStartPathPicker;
 
         /// <summary>
         /// These counts must match the highest case in the matching Title/Description/Why/DoNext
@@ -41,9 +41,9 @@ namespace QuareTro.Wpf.ViewModels
             {
                 return QuickStartPath switch
                 {
-                    1 => 6,
-                    2 => 9,
-                    3 => 9,
+                    QuickStartPathTour => 6,
+                    QuickStartPathSheet => 9,
+                    QuickStartPathSolid => 9,
                     _ => 0
                 };
             }
@@ -55,9 +55,9 @@ namespace QuareTro.Wpf.ViewModels
             {
                 return QuickStartPath switch
                 {
-                    1 => "Full Tour",
-                    2 => "Sheet Goods path (plywood)",
-                    3 => "Solid Wood path (boards)",
+                    QuickStartPathTour => "Full Tour",
+                    QuickStartPathSheet => "Sheet Goods path (plywood)",
+                    QuickStartPathSolid => "Solid Wood path (boards)",
                     _ => "Pick a path"
                 };
             }
@@ -86,9 +86,9 @@ namespace QuareTro.Wpf.ViewModels
                 // throw.
                 return QuickStartPath switch
                 {
-                    1 => TourTitle(QuickStartStepIndex),
-                    2 => SheetTitle(QuickStartStepIndex),
-                    3 => SolidTitle(QuickStartStepIndex),
+                    QuickStartPathTour => TourTitle(QuickStartStepIndex),
+                    QuickStartPathSheet => SheetTitle(QuickStartStepIndex),
+                    QuickStartPathSolid => SolidTitle(QuickStartStepIndex),
                     _ => "Quick Start"
                 };
             }
@@ -107,9 +107,9 @@ namespace QuareTro.Wpf.ViewModels
                 // "Quick Start", so the card still has a heading.
                 return QuickStartPath switch
                 {
-                    1 => TourDescription(QuickStartStepIndex),
-                    2 => SheetDescription(QuickStartStepIndex),
-                    3 => SolidDescription(QuickStartStepIndex),
+                    QuickStartPathTour => TourDescription(QuickStartStepIndex),
+                    QuickStartPathSheet => SheetDescription(QuickStartStepIndex),
+                    QuickStartPathSolid => SolidDescription(QuickStartStepIndex),
                     _ => string.Empty
                 };
             }
@@ -125,9 +125,9 @@ namespace QuareTro.Wpf.ViewModels
                     return string.Empty;
                 return QuickStartPath switch
                 {
-                    1 => TourWhy(QuickStartStepIndex),
-                    2 => SheetWhy(QuickStartStepIndex),
-                    3 => SolidWhy(QuickStartStepIndex),
+                    QuickStartPathTour => TourWhy(QuickStartStepIndex),
+                    QuickStartPathSheet => SheetWhy(QuickStartStepIndex),
+                    QuickStartPathSolid => SolidWhy(QuickStartStepIndex),
                     _ => string.Empty
                 };
             }
@@ -141,9 +141,9 @@ namespace QuareTro.Wpf.ViewModels
                     return string.Empty;
                 return QuickStartPath switch
                 {
-                    1 => TourDoNext(QuickStartStepIndex),
-                    2 => SheetDoNext(QuickStartStepIndex),
-                    3 => SolidDoNext(QuickStartStepIndex),
+                    QuickStartPathTour => TourDoNext(QuickStartStepIndex),
+                    QuickStartPathSheet => SheetDoNext(QuickStartStepIndex),
+                    QuickStartPathSolid => SolidDoNext(QuickStartStepIndex),
                     _ => string.Empty
                 };
             }
@@ -604,8 +604,8 @@ namespace QuareTro.Wpf.ViewModels
         /// so either one can turn the highlight on.
         /// </summary>
         public bool HighlightImportButton =>
-            (ShowQuickStart && ((QuickStartPath == 2 && QuickStartStepIndex == 4) ||
-                                (QuickStartPath == 3 && QuickStartStepIndex == 6))) ||
+            (ShowQuickStart && ((QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 4) ||
+                                (QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 6))) ||
             (ShowGuidedDemo && GuidedDemoStepIndex == 0);
 
         /// <summary>
@@ -613,8 +613,8 @@ namespace QuareTro.Wpf.ViewModels
         /// guided-demo indexes 2 and 3 (filter, then apply material).
         /// </summary>
         public bool HighlightMaterialPanel =>
-            (ShowQuickStart && ((QuickStartPath == 2 && QuickStartStepIndex == 5) ||
-                                (QuickStartPath == 3 && QuickStartStepIndex == 7))) ||
+            (ShowQuickStart && ((QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 5) ||
+                                (QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 7))) ||
             (ShowGuidedDemo && (GuidedDemoStepIndex == 2 ||
                                 GuidedDemoStepIndex == 3));
     }

@@ -17,28 +17,28 @@ public partial class MainViewModel : ObservableObject
     /// means updating every highlight below.
     /// </summary>
     public bool HighlightOptimizeButton =>
-        ShowQuickStart && ((QuickStartPath == 2 && QuickStartStepIndex == 6)
-                           || (QuickStartPath == 3 && QuickStartStepIndex == 8))
+        ShowQuickStart && ((QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 6)
+                           || (QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 8))
         || ShowGuidedDemo && (GuidedDemoStepIndex == 4 || GuidedDemoStepIndex == 7);
     public bool HighlightExportReportButton =>
-        ShowQuickStart && (QuickStartPath == 2 && QuickStartStepIndex == 8)
+        ShowQuickStart && (QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 8)
         || ShowGuidedDemo && (GuidedDemoStepIndex == 5 || GuidedDemoStepIndex == 8);
-    public bool HighlightSheetSizeFields => ShowQuickStart && QuickStartPath == 2 && QuickStartStepIndex == 2;
-    public bool HighlightSheetCutWorkflow => ShowQuickStart && QuickStartPath == 2 && QuickStartStepIndex == 3;
-    public bool HighlightVisibleGrainOption => ShowQuickStart && QuickStartPath == 2 && QuickStartStepIndex == 5;
+    public bool HighlightSheetSizeFields => ShowQuickStart && QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 2;
+    public bool HighlightSheetCutWorkflow => ShowQuickStart && QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 3;
+    public bool HighlightVisibleGrainOption => ShowQuickStart && QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 5;
     public bool HighlightPlywoodGroup =>
-        ShowQuickStart && ((QuickStartPath == 1 && QuickStartStepIndex == 4)
-                           || (QuickStartPath == 2 && QuickStartStepIndex == 1));
+        ShowQuickStart && ((QuickStartPath == QuickStartPathTour && QuickStartStepIndex == 4)
+                           || (QuickStartPath == QuickStartPathSheet && QuickStartStepIndex == 1));
     public bool HighlightSolidGroup =>
-        ShowQuickStart && ((QuickStartPath == 1 && QuickStartStepIndex == 5)
-                           || (QuickStartPath == 3 && QuickStartStepIndex == 1));
+        ShowQuickStart && ((QuickStartPath == QuickStartPathTour && QuickStartStepIndex == 5)
+                           || (QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 1));
     public bool HighlightSolidWoodSettingsButton =>
-        ShowQuickStart && QuickStartPath == 3 && (QuickStartStepIndex == 2 || QuickStartStepIndex == 3 || QuickStartStepIndex == 4);
+        ShowQuickStart && QuickStartPath == QuickStartPathSolid && (QuickStartStepIndex == 2 || QuickStartStepIndex == 3 || QuickStartStepIndex == 4);
     public bool HighlightOptimizeSolidWoodButton =>
-        ShowQuickStart && QuickStartPath == 3 && QuickStartStepIndex == 8;
+        ShowQuickStart && QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 8;
     public bool HighlightPanelModePill =>
-        ShowQuickStart && ((QuickStartPath == 3 && QuickStartStepIndex == 5)
-                           || (QuickStartPath == 1 && QuickStartStepIndex == 5));
+        ShowQuickStart && ((QuickStartPath == QuickStartPathSolid && QuickStartStepIndex == 5)
+                           || (QuickStartPath == QuickStartPathTour && QuickStartStepIndex == 5));
     public bool CanQuickStartGoBack => QuickStartStepIndex > 0;
     /// <summary>
     /// The button reads "Finish" once the index reaches the total step count, and "Next" while a
