@@ -73,8 +73,8 @@ public partial class MainViewModel : ObservableObject
         }
 
         // Makes sure each loop step is at least one inch, so the step count stays bounded.
-        pieceX = Math.Max(1, pieceX);
-        pieceY = Math.Max(1, pieceY);
+        pieceX = Math.Max(CoverageFloorPreviewMinPieceInches, pieceX);
+        pieceY = Math.Max(CoverageFloorPreviewMinPieceInches, pieceY);
         // The full grid size is estimated before any drawing. Example: a 240 x 120 inch box with
         // 48 x 6 pieces gives 5 x 20 = 100 cells. If the estimate is over the visit cap, the
         // drawing is skipped entirely, while estimates elsewhere still run.

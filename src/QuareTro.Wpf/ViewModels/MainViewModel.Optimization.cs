@@ -493,7 +493,7 @@ namespace QuareTro.Wpf.ViewModels
             // Fewer than six species groups always go ahead with each species optimized
             // separately, without asking. Only six or more trigger the mixed-species choice. A
             // single species gets no notice.
-            if (species.Count < 6)
+            if (species.Count < ManySpeciesWarningThreshold)
             {
                 notice = species.Count > 1
                     ? $"Species groups: {species.Count} (optimized separately by species)."

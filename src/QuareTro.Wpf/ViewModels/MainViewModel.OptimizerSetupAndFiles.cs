@@ -170,9 +170,9 @@ namespace QuareTro.Wpf.ViewModels
         private static string BuildSpeciesPreview(IEnumerable<IGrouping<string, Part>> grouped)
         {
             var list = grouped.ToList();
-            var preview = string.Join(Environment.NewLine, list.Take(8).Select(g => $"• {g.Key}: {g.Count()} part(s)"));
-            if (list.Count > 8)
-                preview += $"{Environment.NewLine}• ... ({list.Count - 8} more species)";
+            var preview = string.Join(Environment.NewLine, list.Take(MixedSpeciesPreviewLimit).Select(g => $"• {g.Key}: {g.Count()} part(s)"));
+            if (list.Count > MixedSpeciesPreviewLimit)
+                preview += $"{Environment.NewLine}• ... ({list.Count - MixedSpeciesPreviewLimit} more species)";
             return preview;
         }
 
