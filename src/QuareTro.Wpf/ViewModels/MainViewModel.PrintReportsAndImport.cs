@@ -399,9 +399,9 @@ public partial class MainViewModel : ObservableObject
         var rows = (int)Math.Ceiling(sheetH * sy);
         // Narrow stock such as a thin board would get only a few rows. Raising rows to this floor
         // stretches sy so boxes stay tall enough for labels, at the cost of true proportions.
-        if (rows < CoveragePreviewMaxCourses)
+        if (rows < 10)
         {
-            rows = CoveragePreviewMaxCourses;
+            rows = 10;
             sy = (double)rows / sheetH;
         }
 
