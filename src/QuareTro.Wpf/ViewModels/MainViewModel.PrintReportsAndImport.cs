@@ -301,8 +301,8 @@ public partial class MainViewModel : ObservableObject
         {
             var sheet = result.Sheets[sheetIndex];
             // A per-sheet size overrides the run-wide sheet size.
-            var sheetWidth = (double?)sheet.CustomWidth ?? result.SheetWidth;
-            var sheetHeight = (double?)sheet.CustomHeight ?? result.SheetHeight;
+            var sheetWidth = sheet.CustomWidth ?? result.SheetWidth;
+            var sheetHeight = sheet.CustomHeight ?? result.SheetHeight;
             var sheetMaterial = BuildSheetStockMaterialCaption(sheet);
             sb.AppendLine($"Sheet {sheetIndex + 1}  |  {sheetWidth:0.###}\" x {sheetHeight:0.###}\"  |  Material: {sheetMaterial}");
             sb.AppendLine(new string('-', 108));
@@ -402,7 +402,7 @@ public partial class MainViewModel : ObservableObject
         if (rows < 10)
         {
             rows = 10;
-            sy = (double)rows / sheetH;
+            sy = rows / sheetH;
         }
 
         // Capped at 40 rows, with sy recomputed so the full height still fits. Tall stock is
@@ -410,7 +410,7 @@ public partial class MainViewModel : ObservableObject
         if (rows > 40)
         {
             rows = 40;
-            sy = (double)rows / sheetH;
+            sy = rows / sheetH;
         }
 
         var outerW = cols + 2;
