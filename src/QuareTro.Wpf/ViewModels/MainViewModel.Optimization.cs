@@ -542,8 +542,7 @@ namespace QuareTro.Wpf.ViewModels
 
             if (mode == MixedSpeciesSolidRunMode.UsePrimarySpeciesOnly)
             {
-                var primary = species[0];
-                var primaryKey = primary.Key;
+                var primaryKey = species[0].Key;
                 runParts = parts.Where(p =>
                     string.Equals(GetSpeciesKey(p), primaryKey, StringComparison.OrdinalIgnoreCase)).ToList();
                 notice = $"Mixed species detected ({species.Count}). Optimized primary species only: {primaryKey} ({runParts.Count} parts).";

@@ -731,23 +731,22 @@ public partial class MainViewModel : ObservableObject
                 continue;
             }
 
-            var look = raw;
             // Keyword tests are case-insensitive substring matches. A name counts as solid only
             // when it hits a hardwood keyword and no sheet keyword, so "Birch Ply" and "Maple
             // Veneer" become sheet stock.
-            var likelySolidStick = look.Contains("maple", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("oak", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("walnut", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("cherry", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("poplar", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("ash", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("hardwood", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("lumber", StringComparison.OrdinalIgnoreCase);
-            var likelyManufacturedSheet = look.Contains("ply", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("mdf", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("melamine", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("veneer", StringComparison.OrdinalIgnoreCase)
-                || look.Contains("birch", StringComparison.OrdinalIgnoreCase);
+            var likelySolidStick = raw.Contains("maple", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("oak", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("walnut", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("cherry", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("poplar", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("ash", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("hardwood", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("lumber", StringComparison.OrdinalIgnoreCase);
+            var likelyManufacturedSheet = raw.Contains("ply", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("mdf", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("melamine", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("veneer", StringComparison.OrdinalIgnoreCase)
+                || raw.Contains("birch", StringComparison.OrdinalIgnoreCase);
 
             // Solid entries get 1" thickness, no sheet size and no edge trim. Sheet entries get
             // 0.75" thickness, a 48 x 96 size and 0.25" trim. Both start at zero cost with a
