@@ -51,7 +51,7 @@ namespace QuareTro.Wpf.ViewModels
 
             foreach (var materialName in referencedMaterials)
             {
-                if (!libraryByName.TryGetValue(materialName, out var macro))
+                if (!libraryByName.TryGetValue(materialName, out var material))
                 {
                     missingLibraryRows.Add(materialName);
                     continue;
@@ -59,25 +59,25 @@ namespace QuareTro.Wpf.ViewModels
 
                 // Solid wood materials skip the sheet size, kerf and trim checks because those
                 // values describe sheet stock.
-                if (IsSolidWoodLibraryMaterial(macro))
+                if (IsSolidWoodLibraryMaterial(material))
                 {
                     continue;
                 }
 
                 var dimIssues = new List<string>();
-                if (macro.SheetWidth <= 0 || macro.SheetHeight <= 0)
+                if (material.SheetWidth <= 0 || material.SheetHeight <= 0)
                 {
-                    dimIssues.Add($"sheet size {macro.SheetWidth:0.###}x{macro.SheetHeight:0.###}");
+                    dimIssues.Add($"sheet size {material.SheetWidth:0.###}x{material.SheetHeight:0.###}");
                 }
 
-                if (macro.KerfInches <= 0)
+                if (material.KerfInches <= 0)
                 {
-                    dimIssues.Add($"kerf {macro.KerfInches:0.####}\"");
+                    dimIssues.Add($"kerf {material.KerfInches:0.####}\"");
                 }
 
-                if (macro.EdgeTrimInches < 0)
+                if (material.EdgeTrimInches < 0)
                 {
-                    dimIssues.Add($"edge trim {macro.EdgeTrimInches:0.###}\"");
+                    dimIssues.Add($"edge trim {material.EdgeTrimInches:0.###}\"");
                 }
 
                 if (dimIssues.Count > 0)

@@ -448,7 +448,7 @@ namespace QuareTro.Wpf.ViewModels
             CsvPartListImportResult result;
             // Any ".json" file, including "*.optiply.json", goes to the JSON importer; every other
             // extension goes to the CSV importer.
-            var toggleLengthName = dlg.FileName.EndsWith(".json", StringComparison.OrdinalIgnoreCase);
+            var isJsonFile = dlg.FileName.EndsWith(".json", StringComparison.OrdinalIgnoreCase);
             if (dlg.FileName.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
             {
                 result = ImportFromQuareTroJson(dlg.FileName);
@@ -465,7 +465,7 @@ namespace QuareTro.Wpf.ViewModels
                     : "No valid part rows found.";
                 MessageBox.Show(
                     $"{details}{Environment.NewLine}{Environment.NewLine}" +
-                    (toggleLengthName
+                    (isJsonFile
                         ? "Tip: expected export format id 'optiply.sheetparts.v1' (DoorCut / QuareTro) with a non-empty sheetParts array."
                         : "Tip: click 'Import Help' for the exact Excel/CSV layout and examples."),
                     "Import Format Check",
@@ -473,7 +473,7 @@ namespace QuareTro.Wpf.ViewModels
                     MessageBoxImage.Warning);
                 ImportStatusMessage = details;
                 ImportStatusLevel = 2;
-                ImportStatusBannerText = toggleLengthName
+                ImportStatusBannerText = isJsonFile
                     ? "Import failed: JSON format issue detected. Use a compatible JSON export (format id: optiply.sheetparts.v1)."
                     : "Import failed: format issue detected. Use Import Help for the expected CSV layout.";
                 return;
@@ -484,7 +484,7 @@ namespace QuareTro.Wpf.ViewModels
             ApplyImportedRows(result.Rows);
             // A JSON source is never kept as the save path, so the next Save goes through Save As
             // and writes CSV.
-            _currentPartsListPath = toggleLengthName ? null : dlg.FileName;
+            _currentPartsListPath = isJsonFile ? null : dlg.FileName;
 
             var importStatus = $"Loaded {result.Rows.Count} part line(s) from {Path.GetFileName(dlg.FileName)}.";
             if (result.SkippedRowCount > 0)

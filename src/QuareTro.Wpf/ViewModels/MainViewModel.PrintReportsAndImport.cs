@@ -131,11 +131,11 @@ public partial class MainViewModel : ObservableObject
         var lines = new List<PartLabelPrintService.PartLabelLine>();
         // With a run, labels follow the placed parts and carry a 1-based sheet number. Input rows
         // only supply name, material and group tag.
-        if (_lastOptimizationResult?.Sheets is { Count: > 0 } multi)
+        if (_lastOptimizationResult?.Sheets is { Count: > 0 } sheets)
         {
-            for (var idx = 0; idx < multi.Count; idx++)
+            for (var idx = 0; idx < sheets.Count; idx++)
             {
-                foreach (var p in multi[idx].PlacedParts ?? Enumerable.Empty<Part>())
+                foreach (var p in sheets[idx].PlacedParts ?? Enumerable.Empty<Part>())
                 {
                     var row = FindPartRowForPlacedPart(p);
                     var name = row?.Name ?? PartLabelPrintService.BaseNameFromPartId(p.Id);
@@ -239,11 +239,11 @@ public partial class MainViewModel : ObservableObject
                 {
                     var g = grouped[i];
                     var key = g.Key;
-                    var name2 = $"{key.Width:0.###} x {key.Height:0.###}";
+                    var sizeLabel = $"{key.Width:0.###} x {key.Height:0.###}";
                     // A part with no species falls back to the bracket caption (its name or width)
                     // in the Material column.
                     var mat = string.IsNullOrWhiteSpace(key.MaterialSpecies) ? name : key.MaterialSpecies;
-                    sb.AppendLine($"  {Pad((i + 1).ToString(), 4)}{Pad(key.Id, 30)}{Pad(name2, 18)}{Pad(g.Count().ToString(), 6)}{mat}");
+                    sb.AppendLine($"  {Pad((i + 1).ToString(), 4)}{Pad(key.Id, 30)}{Pad(sizeLabel, 18)}{Pad(g.Count().ToString(), 6)}{mat}");
                     placementNumberByKey[(key.Id, key.Width, key.Height, key.MaterialSpecies ?? string.Empty)] = i + 1;
                 }
 
@@ -252,19 +252,19 @@ public partial class MainViewModel : ObservableObject
                 // The diagram always lays the board length across the page, so part height runs
                 // along the length and part width runs across. Only the source coordinates swap,
                 // and only when IsSolidBoardXAxisLength is false.
-                var swapAx = IsSolidBoardXAxisLength(board, bracket.Width, bracket.BoardLength);
+                var xAlongLength = IsSolidBoardXAxisLength(board, bracket.Width, bracket.BoardLength);
                 var rects = new List<AsciiBoxRect>(board.PlacedParts.Count);
                 foreach (var p in board.PlacedParts)
                 {
                     // This key must normalize a null species to empty exactly as the number map
                     // did. A miss gives 0, which draws no number.
                     var key = (p.Id, p.Width, p.Height, p.MaterialSpecies ?? string.Empty);
-                    var num = placementNumberByKey.TryGetValue(key, out var n) ? n : 0;
-                    double drawX = swapAx ? p.X : p.Y;
-                    double drawY = swapAx ? p.Y : p.X;
+                    var number = placementNumberByKey.TryGetValue(key, out var n) ? n : 0;
+                    double drawX = xAlongLength ? p.X : p.Y;
+                    double drawY = xAlongLength ? p.Y : p.X;
                     double drawW = p.Height;
                     double drawH = p.Width;
-                    rects.Add(new AsciiBoxRect(drawX, drawY, drawW, drawH, num, $"{p.Width:0.##} x {p.Height:0.##}\""));
+                    rects.Add(new AsciiBoxRect(drawX, drawY, drawW, drawH, number, $"{p.Width:0.##} x {p.Height:0.##}\""));
                 }
 
                 sb.AppendLine($"  Layout ({bracket.BoardLength:0.###}\" long x {bracket.Width:0.###}\" wide):");
@@ -319,9 +319,9 @@ public partial class MainViewModel : ObservableObject
             {
                 var g = grouped[i];
                 var key = g.Key;
-                var name = FormatSheetPartCutSizeLabel(key.Width, key.Height);
+                var sizeLabel = FormatSheetPartCutSizeLabel(key.Width, key.Height);
                 var mat = string.IsNullOrWhiteSpace(key.MaterialSpecies) ? sheetMaterial : key.MaterialSpecies;
-                sb.AppendLine($"{Pad((i + 1).ToString(), 4)}{Pad(key.Id, 32)}{Pad(name, 18)}{Pad(g.Count().ToString(), 6)}{mat}");
+                sb.AppendLine($"{Pad((i + 1).ToString(), 4)}{Pad(key.Id, 32)}{Pad(sizeLabel, 18)}{Pad(g.Count().ToString(), 6)}{mat}");
                 placementNumberByKey[(key.Id, key.Width, key.Height, key.MaterialSpecies ?? string.Empty)] = i + 1;
             }
 
@@ -338,7 +338,7 @@ public partial class MainViewModel : ObservableObject
                 // Same key normalization as the number map. A miss gives 0, and the box then shows
                 // no number.
                 var key = (p.Id, p.Width, p.Height, p.MaterialSpecies ?? string.Empty);
-                var num = placementNumberByKey.TryGetValue(key, out var n) ? n : 0;
+                var number = placementNumberByKey.TryGetValue(key, out var n) ? n : 0;
                 var drawX = p.X;
                 var drawY = p.Y;
                 var drawW = p.Width;
@@ -351,7 +351,7 @@ public partial class MainViewModel : ObservableObject
                     drawH = p.Width;
                 }
 
-                placementListRects.Add(new AsciiBoxRect(drawX, drawY, drawW, drawH, num,
+                placementListRects.Add(new AsciiBoxRect(drawX, drawY, drawW, drawH, number,
                     FormatSheetPartCutSizeLabel(p.Width, p.Height)));
             }
 
