@@ -412,7 +412,7 @@ public partial class MainViewModel : ObservableObject
         public bool UseMetricDisplay { get; set; }
 
         /// <summary>
-        /// Null when not stored; the constructor then derives the mode from UseMetricDisplay.
+        /// Null when not stored; LoadUiPreferences then derives the mode from UseMetricDisplay.
         /// </summary>
         public int? DimensionDisplayMode { get; set; }
 

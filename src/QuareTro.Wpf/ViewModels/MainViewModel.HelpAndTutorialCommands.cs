@@ -364,7 +364,7 @@ namespace QuareTro.Wpf.ViewModels
         [RelayCommand]
         private void RestartQuickStart()
         {
-            // The path is reset to NotSet at step 0, so the picker shows again, and the first tab
+            // The path is cleared at step 0, so the picker shows again, and the first tab
             // is selected.
             ShowQuickStart = true;
             QuickStartPath = QuickStartPathPicker;
@@ -396,7 +396,7 @@ namespace QuareTro.Wpf.ViewModels
         [RelayCommand]
         private void ChangeQuickStartPath()
         {
-            // Going back to step 0 with NotSet returns to the path picker without hiding the quick
+            // Going back to step 0 with no path returns to the path picker without hiding the quick
             // start.
             QuickStartPath = QuickStartPathPicker;
             QuickStartStepIndex = 0;

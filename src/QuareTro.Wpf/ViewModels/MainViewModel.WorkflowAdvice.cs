@@ -375,7 +375,7 @@ public partial class MainViewModel : ObservableObject
 
     public bool HasSolidPanelGlueUp => SolidPanelGlueUpPlan.PanelSummaries.Count > 0;
 
-    #region Real Operation Host — KitchenProject import
+    #region Host project import
 
     /// <summary>Loads the kitchen project's sheet parts into the Parts list, replacing the existing rows unless <paramref name="replaceExisting"/> is false. Rows with no quantity or size are skipped.</summary>
     public void ImportHostProjectParts(System.Collections.Generic.IReadOnlyList<HostProjectPartRow> parts, bool replaceExisting = true)
