@@ -133,8 +133,8 @@ namespace QuareTro.Wpf.ViewModels
 
                 for (int i = 0; i < row.Quantity; i++)
                 {
-                    var precutRow = IsNonVeneeredMdfMaterial(row.Material);
-                    var grainEligibleRow = AssumeVisibleGrainForTesting && !precutRow;
+                    var plainMdfRow = IsNonVeneeredMdfMaterial(row.Material);
+                    var grainEligibleRow = AssumeVisibleGrainForTesting && !plainMdfRow;
                     // The grid's columns are swapped into the part's Width and Height when length
                     // is entered first. Part.Width therefore holds the length along the sheet in
                     // either input order.
