@@ -1584,9 +1584,9 @@ namespace QuareTro.Services
                     if (RangesOverlap(a.X, a.X + a.Width, b.X, b.X + b.Width, eps))
                         continue;
 
-                    var left_p = a.X + a.Width <= b.X + eps ? a : b;
-                    var right_p = ReferenceEquals(left_p, a) ? b : a;
-                    if (left_p.X + left_p.Width > right_p.X + eps)
+                    var leftPart = a.X + a.Width <= b.X + eps ? a : b;
+                    var rightPart = ReferenceEquals(leftPart, a) ? b : a;
+                    if (leftPart.X + leftPart.Width > rightPart.X + eps)
                         continue;
 
                     double ripStart = Math.Max(a.Y, b.Y);
@@ -1594,8 +1594,8 @@ namespace QuareTro.Services
                     if (ripEnd - ripStart <= eps)
                         continue;
 
-                    double ripBetween = left_p.X + left_p.Width;
-                    double ripLeftEdge = right_p.X - kerf;
+                    double ripBetween = leftPart.X + leftPart.Width;
+                    double ripLeftEdge = rightPart.X - kerf;
 
                     // Rip can follow the left part's right edge or the right part's left edge.
                     bool ripFromLeftPart = IsClearVerticalRipInSpan(
